@@ -5,6 +5,7 @@ namespace Aleator.Core
     using System;
     using System.Xml.Serialization;
     using System.Diagnostics;
+    using Aleator.Core.Helpers;
 
     public class ConcretePhrase : Phrase
     {

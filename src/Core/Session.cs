@@ -10,6 +10,7 @@ using Jacobi.Vst.Core;
 
 using System.Xml;
 using Jacobi.Vst.Framework;
+using Sanford.Multimedia.Midi;
 
 namespace Aleator.Core
 {

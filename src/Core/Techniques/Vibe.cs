@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Aleator.Core.Rhythms;
 
 namespace Aleator.Core.Techniques
 {

@@ -212,7 +212,7 @@ namespace Aleator.Core
                 if ((from k in m_notes where k != null && k.Location == m_location && k.Measure == m_measure select k).Any() == false)
                 {
                     var beatbase = m_progression.Numerator * m_measure;
-                    var chordlist = (from ch in Progression.Chords where ch.Key <= beatbase + m_location
+                    var chordlist = (from ch in Progression.Chords where ch.Key <= beatbase + m_location / m_resolution
                                      orderby ch.Key descending select ch.Value).First();
                     m_homeOctaveNotes.AddRange(from k in chordlist.Notes where k.Octave == Session.LowOctave select k);
                     var note = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
@@ -255,7 +255,7 @@ namespace Aleator.Core
                 {
                     if (restBeats.Contains(measureCounter) == false && position != b)
                     {
-                        var chord = (from ch in Progression.Chords where ch.Key <= beatbase + b
+                        var chord = (from ch in Progression.Chords where ch.Key <= beatbase + b / m_resolution
                                      orderby ch.Key descending select ch.Value).First();
                         // Redrawn only on a degree change; otherwise the previous note is reused.
                         if (chord.Degree != lastDegree)

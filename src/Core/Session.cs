@@ -1041,7 +1041,7 @@ namespace Aleator.Core
 			else
 				LoadComposition(HighNote, LowNote, true);
       
-      CurrentComposition.CurrentProgression = CurrentComposition.Progressions[0];
+      CurrentComposition.CurrentProgression = CurrentComposition.Progressions[m_progressionCtr = 0];
       CurrentComposition.CurrentProgression.CurrentMeasure = 0;
 
       NotifyPropertyChanged(MovementNamePropertyName);
@@ -1057,8 +1057,10 @@ namespace Aleator.Core
     {
       m_events.Clear();
 
-			// m_progressionCtr + move must be a valid index, or the indexer throws.
+			// m_progressionCtr + move must be a valid index, or the indexer throws before the counter
+			// moves.
 			CurrentComposition.CurrentProgression = CurrentComposition.Progressions[m_progressionCtr + move];
+			m_progressionCtr += move;
       CurrentComposition.CurrentProgression.CurrentMeasure = 0;
 
       NotifyPropertyChanged(MovementNamePropertyName);
@@ -1092,7 +1094,7 @@ namespace Aleator.Core
         // On restart, picks a random progression and rebuilds its drum, bass, rhythm and melody
         // phrases.
         CurrentComposition.CurrentProgression =
-          CurrentComposition.Progressions[RndGenerator.Next(CurrentComposition.Progressions.Count)];
+          CurrentComposition.Progressions[m_progressionCtr = RndGenerator.Next(CurrentComposition.Progressions.Count)];
 
 			  CurrentComposition.CurrentProgression.DrumPhrase =
           (DrumPhrase)m_phraseFactory.GetPhrase(PhraseFactory.PhraseType.Drum, CurrentComposition.CurrentProgression, null);

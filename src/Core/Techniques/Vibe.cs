@@ -275,11 +275,10 @@ namespace Aleator.Core.Techniques
             m_location = 0;
             while (counter < len)
             {
-                // The bound is Numerator * 4 - 1, so in 4/4 the first measure draws from slots 0
-                // to 14. The leftover scan runs up to Numerator * 4 - 1, so slot 15 can still be
-                // chosen there.
+                // Any of the Numerator * 4 slots can be drawn, so a row of every slot can be
+                // filled.
                 m_location = Session.RndGenerator.Next(dp.Progression.Numerator *
-                    dp.HiHatResolution - 1);
+                    dp.HiHatResolution);
 
                 if (!dp.HighHatNotes.Where(k => k != null && k.Location == m_location).Any())
                 {

@@ -53,13 +53,20 @@ namespace Sanford.Multimedia.Midi
             Continue();
         }
 
+        /// <summary>
+        /// Stops the ticking; called from another thread, it returns once the tick in hand is done.
+        /// </summary>
         public void Stop()
         {
+            Thread ticking;
             lock (m_lock)
             {
                 m_running = false;
                 m_generation++;
+                ticking = m_thread;
             }
+            if (ticking != null && ticking != Thread.CurrentThread)
+                ticking.Join();
         }
 
         public void Continue()

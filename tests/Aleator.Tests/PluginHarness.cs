@@ -42,6 +42,23 @@ namespace Aleator.Tests
             get { return Host.Events.Cast<VstMidiEvent>().Select(e => e.Data).ToList(); }
         }
 
+        /// <summary>
+        /// The all-notes-off events of the bass channel, one for every phrase end or Stop.
+        /// </summary>
+        public int BassOffCount
+        {
+            get { return Midi.Count(d => d[0] == 0xB3 && d[1] == 0x7B); }
+        }
+
+        /// <summary>
+        /// Presses Next until the composition with this ID plays.
+        /// </summary>
+        public void ChangeCompositionTo(byte compositionID)
+        {
+            while (Session.CurrentComposition.CompositionID != compositionID)
+                Session.ChangeComposition(1);
+        }
+
         public static void WaitFor(Func<bool> condition, int seconds = 20)
         {
             var watch = Stopwatch.StartNew();

@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Aleator.Core;
+using Aleator.Core.Techniques;
+using Xunit;
+
+namespace Aleator.Tests
+{
+    /// <summary>
+    /// The rules that the jobs rest on: keys and chords, phrases and their grids, durations and
+    /// the melody data.
+    /// </summary>
+    public class EngineRuleTests
+    {
+        public EngineRuleTests()
+        {
+            Session.RndGenerator = new Random(11);
+            Session.LowNote = 0;
+            Session.HighNote = 127;
+            if (!DrumPhrase.Rhythms.Any())
+                DrumPhrase.LoadRhythms();
+            CircleOfFifths.CurrentModeName = CircleOfFifths.ModeName.Ionian;
+            CircleOfFifths.SetKey("CMajor");
+        }
+
+        private static ConcreteProgression NewProgression(byte numerator, int totalBeats)
+        {
+            return new ConcreteProgression { Numerator = numerator, TotalBeats = totalBeats };
+        }
+
+        [Fact]
+        public void KeysLayOutTheirScaleFromTheHomeTonic()
+        {
+            Assert.Equal(75, CircleOfFifths.Notes.Count);
+            Assert.DoesNotContain(CircleOfFifths.Notes, n => n.NoteID == 61);
+            ConcreteNote b = CircleOfFifths.Notes.Single(n => n.NoteID == 59);
+            Assert.Equal(new object[] { "B", 6, -1 }, new object[] { b.Name, b.Interval, b.Octave });
+
+            // The relative minor has the same notes, counted from its own tonic.
+            List<int> major = CircleOfFifths.Notes.Select(n => n.NoteID).ToList();
+            CircleOfFifths.CurrentModeName = CircleOfFifths.ModeName.Aeolian;
+            CircleOfFifths.SetKey("AMinor");
+            Assert.Equal(major, CircleOfFifths.Notes.Select(n => n.NoteID));
+            ConcreteNote a = CircleOfFifths.Notes.Single(n => n.NoteID == 69);
+            Assert.Equal(new object[] { "A", 0, 0 }, new object[] { a.Name, a.Interval, a.Octave });
+            Assert.Equal(-1, CircleOfFifths.Notes.Single(n => n.NoteID == 60).Octave);
+        }
+
+        [Theory]
+        [InlineData(CircleOfFifths.ModeName.Ionian, "CMajor", 5, "GMajor (V)", "G", "B", "D")]
+        [InlineData(CircleOfFifths.ModeName.Aeolian, "AMinor", 2, "BDiminished (iiDim)", "B", "D", "F")]
+        [InlineData(CircleOfFifths.ModeName.HarmonicMinor, "AHarmonicMinor", 3, "CAugmented (IIIAug)", "C", "E", "G#")]
+        [InlineData(CircleOfFifths.ModeName.HarmonicMinor, "AHarmonicMinor", 7, "G#Diminished (viiDim)", "G#", "B", "D")]
+        public void ChordsAreNamedByModeAndDegree(CircleOfFifths.ModeName mode, string key, int degree, string name,
+            string root, string third, string fifth)
+        {
+            CircleOfFifths.CurrentModeName = mode;
+            CircleOfFifths.SetKey(key);
+            var chord = new Chord(CircleOfFifths.Notes.First(n => n.Octave == 0 && n.Interval == degree - 1), degree, false);
+
+            Assert.Equal(name, chord.DisplayName);
+            Assert.All(chord.Roots, n => Assert.Equal(root, n.Name));
+            Assert.All(chord.Thirds, n => Assert.Equal(third, n.Name));
+            Assert.All(chord.Fifths, n => Assert.Equal(fifth, n.Name));
+        }
+
+        [Fact]
+        public void ModulationsStepRoundTheCircleAndWrapAtTheBandEnds()
+        {
+            using (var h = new PluginHarness())
+            {
+                // Dusk, in Aeolian, modulates to the relative major for its second progression.
+                h.ChangeCompositionTo(2);
+                List<ConcreteProgression> dusk = h.Session.CurrentComposition.Progressions;
+                Assert.InRange((int)dusk[0].Key, 0, 10);
+                Assert.Equal(dusk[0].Key + 12, dusk[1].Key);
+                Assert.Equal(Chord.ScaleDegree.I, dusk[1].Chords[0].Degree);
+
+                CircleOfFifths.CurrentModeName = CircleOfFifths.ModeName.Ionian;
+                int key = (int)h.Session.SetKey();
+                Assert.InRange(key, 12, 22);
+                // Dominant steps down to CMajor (12), then wraps to the band's top, GMajor.
+                Assert.Equal(CircleOfFifths.Key.GMajor, h.Session.SetKey(string.Join(",", Enumerable.Repeat("Dominant", key - 11))));
+                Assert.Equal(CircleOfFifths.Key.CMajor, h.Session.SetKey("Subdominant"));
+                Assert.Equal(CircleOfFifths.Key.AMinor, h.Session.SetKey("RelativeMinor"));
+                Assert.Equal(CircleOfFifths.ModeName.Aeolian, CircleOfFifths.CurrentModeName);
+                Assert.Equal(CircleOfFifths.Key.EMinor, h.Session.SetKey("Dominant"));
+                Assert.Equal(CircleOfFifths.Key.AMinor, h.Session.SetKey("Subdominant"));
+                Assert.Equal(CircleOfFifths.Key.CMajor, h.Session.SetKey("RelativeMajor"));
+                Assert.Equal(CircleOfFifths.ModeName.Ionian, CircleOfFifths.CurrentModeName);
+            }
+        }
+
+        [Fact]
+        public void ARepeatedProgressionReplaysItsEarlierPhrases()
+        {
+            using (var h = new PluginHarness())
+            {
+                h.ChangeCompositionTo(1);
+                List<ConcreteProgression> daybreak = h.Session.CurrentComposition.Progressions;
+                Assert.Equal(daybreak[0].ProgressionID, daybreak[2].ProgressionID);
+                Assert.Equal(3, daybreak[2].SequenceID);
+                Assert.Equal(daybreak[0].Notes, daybreak[2].Notes);
+                Assert.Equal(daybreak[0].Melodies[0].Cluster, daybreak[2].Melodies[0].Cluster);
+                Assert.NotEqual(daybreak[0].Notes, daybreak[1].Notes);
+            }
+        }
+
+        [Fact]
+        public void BassAndLeadNotesAreReleasedBeforeTheNextNoteOfTheirLine()
+        {
+            using (var h = new PluginHarness())
+            {
+                foreach (ConcreteProgression p in h.Session.CurrentComposition.Progressions)
+                {
+                    foreach (ConcretePhrase line in new ConcretePhrase[] { p.BassPhrase, p.MelodyPhrase })
+                    {
+                        int slots = line.PlayableNotesInMeasure;
+                        List<int> starts = line.Notes.Select(n => n.Measure * slots + n.Location).Distinct().OrderBy(s => s).ToList();
+                        foreach (ConcreteNote n in line.Notes)
+                        {
+                            int on = n.Measure * slots + n.Location;
+                            int off = n.OffMeasure * slots + n.OffLocation;
+                            int next = starts.FirstOrDefault(s => s > on);
+                            if (next > 0)
+                                Assert.InRange(off, on + 1, next);
+                            else
+                                Assert.True(off > on || off == 0, n.NoteInfo);
+                        }
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void BassNotesCarryTheChordOfTheirBeatInBothDistributions()
+        {
+            using (var h = new PluginHarness())
+            {
+                ConcreteProgression p = h.Session.CurrentComposition.Progressions[0];
+                var seen = new HashSet<Phrase.Distribution>();
+                while (seen.Count < 2)
+                {
+                    var bass = new BassPhrase(p);
+                    seen.Add(bass.NoteDistribution);
+                    foreach (ConcreteNote n in bass.Notes)
+                    {
+                        int beat = n.Measure * p.Numerator + n.Location / bass.Resolution;
+                        Assert.Equal(p.Chords.Where(c => c.Key <= beat).OrderBy(c => c.Key).Last().Value.DisplayName, n.Chord);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void DrumTechniquesKeepToTheirGridsAndVibeRefusesOddMeters()
+        {
+            ConcreteProgression even = NewProgression(4, 8);
+            ConcreteProgression odd = NewProgression(3, 6);
+            for (int i = 0; i < 20; i++)
+            {
+                AssertOnGrid(new DrumPhrase(even));
+                var oddPhrase = new DrumPhrase(odd);
+                Assert.InRange(oddPhrase.PhraseRhythm.RhythmType, 2, 3);
+                AssertOnGrid(oddPhrase);
+                Assert.Throws<Exception>(() => Vibe.Instance.Generate(oddPhrase));
+            }
+
+            // A one-measure phrase of Steppers may draw a hi-hat on every one of its 16 slots.
+            var steppers = new DrumPhrase(NewProgression(4, 4));
+            steppers.PhraseRhythm = DrumPhrase.Rhythms.Last(r => r.RhythmName == "Steppers");
+            Assert.True(Task.Run(() =>
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    Vibe.Instance.Generate(steppers);
+                    AssertOnGrid(steppers);
+                }
+            }).Wait(TimeSpan.FromSeconds(30)));
+        }
+
+        private static void AssertOnGrid(DrumPhrase dp)
+        {
+            Assert.Equal(2, dp.KickResolution);
+            Assert.Equal(4, dp.HiHatResolution);
+            foreach (ConcreteNote n in dp.Notes)
+            {
+                int resolution = n.NoteID == DrumPhrase.KickNum ? 2 : 4;
+                Assert.InRange(n.Location, 0, dp.Progression.Numerator * resolution - 1);
+                Assert.InRange(n.Measure, 0, dp.Progression.TotalMeasures - 1);
+                Assert.Equal(Session.SessionResolution / resolution, n.MajorTickMultiplier);
+                Assert.Equal(0x99, n.NoteOnEvent.Data[0]);
+            }
+        }
+
+        [Theory]
+        [InlineData(1, 0, 0, 0, 2, Note.Duration.Half)]
+        [InlineData(2, 0, 0, 0, 4, Note.Duration.Half)]
+        [InlineData(4, 0, 0, 0, 8, Note.Duration.Half)]
+        [InlineData(2, 0, 6, 1, 2, Note.Duration.Half)]
+        [InlineData(4, 1, 3, 1, 4, Note.Duration.Sixteenth)]
+        public void DurationsCountTheSpanInSlotsOfTheNoteResolution(int resolution, int measure, int location,
+            int offMeasure, int offLocation, Note.Duration duration)
+        {
+            var phrase = new ConcretePhrase { Progression = NewProgression(4, 8), Resolution = resolution };
+            ConcreteNote note = new ConcreteNoteFactory().GetNote(location, measure, CircleOfFifths.Notes[40], 147, 131, phrase);
+            note.OffMeasure = offMeasure;
+            note.OffLocation = offLocation;
+
+            Assert.Equal(Note.NoteType.Bass, note.Type);
+            Assert.Equal(duration, note.NoteDuration);
+        }
+
+        [Theory]
+        [InlineData(1, 1)]
+        [InlineData(6, 6)]
+        [InlineData(3, 2)]
+        [InlineData(10, 2)]
+        public void ResolutionTakesOneOrAnEvenValueUpToEight(int value, int resolution)
+        {
+            var phrase = new ConcretePhrase { Resolution = 2 };
+            phrase.Resolution = value;
+            Assert.Equal(resolution, phrase.Resolution);
+        }
+
+        [Fact]
+        public void AMelodyThatDoesNotDivideItsProgressionIsRefused()
+        {
+            // Daybreak's first melody is 4 beats long.
+            var progression = new ConcreteProgression { CompositionID = 1, SequenceID = 1, TotalBeats = 6 };
+            Exception e = Assert.Throws<Exception>(() => progression.LoadMelodies());
+            Assert.Contains("not divisible", e.Message);
+        }
+    }
+}

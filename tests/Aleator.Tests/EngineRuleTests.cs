@@ -117,7 +117,8 @@ namespace Aleator.Tests
                 {
                     foreach (ConcretePhrase line in new ConcretePhrase[] { p.BassPhrase, p.MelodyPhrase })
                     {
-                        int slots = line.PlayableNotesInMeasure;
+                        // A copied phrase keeps its notes on the grid of the phrase they came from.
+                        int slots = p.Numerator * line.Notes[0].Resolution;
                         List<int> starts = line.Notes.Select(n => n.Measure * slots + n.Location).Distinct().OrderBy(s => s).ToList();
                         foreach (ConcreteNote n in line.Notes)
                         {

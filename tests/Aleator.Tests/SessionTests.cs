@@ -28,6 +28,11 @@ namespace Aleator.Tests
                 {
                     Assert.True(p.Chords.ContainsKey(0));
                     Assert.Equal(p.Chords.Count, p.ScaleDegrees.Split(' ').Length);
+                    Assert.All(p.Notes, n =>
+                    {
+                        Assert.InRange(n.Location, 0, p.Numerator * n.Resolution - 1);
+                        Assert.InRange(n.Measure, 0, p.TotalMeasures - 1);
+                    });
                     foreach (var part in new[] { Note.NoteType.Drum, Note.NoteType.Bass, Note.NoteType.Rhythm, Note.NoteType.Lead })
                         Assert.Contains(p.Notes, n => n.Type == part);
                 }
@@ -222,13 +227,14 @@ namespace Aleator.Tests
             using (var h = new PluginHarness())
             {
                 Session s = h.Session;
+                // A progression between the first and the last: the second of Daybreak.
                 int chosen;
                 do
                 {
                     s.ReTrigger(true);
                     chosen = s.CurrentComposition.Progressions.IndexOf(s.CurrentComposition.CurrentProgression);
                 }
-                while (chosen == s.CurrentComposition.Progressions.Count - 1);
+                while (chosen == 0 || chosen == s.CurrentComposition.Progressions.Count - 1);
 
                 PluginHarness.WaitFor(() => h.BassOffCount > 0);
                 Assert.Same(s.CurrentComposition.Progressions[chosen + 1], s.CurrentComposition.CurrentProgression);

@@ -19,7 +19,7 @@ namespace Aleator.Example
 			stub.Open();
 
 			var processor = (MidiProcessor)stub.Plugin.GetInstance<IVstMidiProcessor>();
-			Console.WriteLine("The plug-in reads the host's tempo as {0} BPM.", processor.Tempo);
+			Console.WriteLine("The plug-in reads the host's tempo as {0} BPM, transport {1}.", processor.Tempo, processor.TimeInfo.Flags);
 			Console.WriteLine("The WPF editor opens only inside a VST host on Windows; it stays closed here.");
 
 			stub.ProcessEvents(new VstEvent[]

@@ -156,7 +156,7 @@ namespace Aleator.Tests
         }
 
         [Fact]
-        public void DrumTechniquesKeepToTheirGridsAndVibeRefusesOddMeters()
+        public async Task DrumTechniquesKeepToTheirGridsAndVibeRefusesOddMeters()
         {
             ConcreteProgression even = NewProgression(4, 8);
             ConcreteProgression odd = NewProgression(3, 6);
@@ -172,14 +172,16 @@ namespace Aleator.Tests
             // A one-measure phrase of Steppers may draw a hi-hat on every one of its 16 slots.
             var steppers = new DrumPhrase(NewProgression(4, 4));
             steppers.PhraseRhythm = DrumPhrase.Rhythms.Last(r => r.RhythmName == "Steppers");
-            Assert.True(Task.Run(() =>
+            Task filling = Task.Run(() =>
             {
                 for (int i = 0; i < 100; i++)
                 {
                     Vibe.Instance.Generate(steppers);
                     AssertOnGrid(steppers);
                 }
-            }).Wait(TimeSpan.FromSeconds(30)));
+            });
+            Assert.Same(filling, await Task.WhenAny(filling, Task.Delay(TimeSpan.FromSeconds(30))));
+            await filling;
         }
 
         private static void AssertOnGrid(DrumPhrase dp)

@@ -94,6 +94,27 @@ namespace Aleator.Tests
         }
 
         [Fact]
+        public void EveryCompositionLoadsWithEachPartOnItsOwnChannel()
+        {
+            var noteOn = new Dictionary<Note.NoteType, byte>
+            {
+                { Note.NoteType.Drum, 0x99 }, { Note.NoteType.Bass, 0x93 }, { Note.NoteType.Lead, 0x94 }, { Note.NoteType.Rhythm, 0x95 }
+            };
+            using (var h = new PluginHarness())
+            {
+                for (byte id = 1; id <= 3; id++)
+                {
+                    h.ChangeCompositionTo(id);
+                    foreach (ConcreteNote n in h.Session.CurrentComposition.Progressions.SelectMany(p => p.Notes))
+                    {
+                        Assert.Equal(noteOn[n.Type], n.NoteOnEvent.Data[0]);
+                        Assert.Equal(noteOn[n.Type] - 0x10, n.NoteOffEvent.Data[0]);
+                    }
+                }
+            }
+        }
+
+        [Fact]
         public void ARepeatedProgressionReplaysItsEarlierPhrases()
         {
             using (var h = new PluginHarness())

@@ -11,46 +11,23 @@ using Jacobi.Vst.Framework;
 
 namespace Jacobi.Vst.Core
 {
-    public enum VstEventTypes
-    {
-        MidiEvent = 1
-    }
-
     public abstract class VstEvent
     {
-        protected VstEvent(VstEventTypes eventType, int deltaFrames)
-        {
-            EventType = eventType;
-            DeltaFrames = deltaFrames;
-        }
-
-        public VstEventTypes EventType { get; private set; }
-        public int DeltaFrames { get; private set; }
     }
 
     public class VstMidiEvent : VstEvent
     {
         public VstMidiEvent(int deltaFrames, int noteLength, int noteOffset, byte[] midiData, short detune, byte noteOffVelocity)
-            : base(VstEventTypes.MidiEvent, deltaFrames)
         {
-            NoteLength = noteLength;
-            NoteOffset = noteOffset;
             Data = midiData;
-            Detune = detune;
-            NoteOffVelocity = noteOffVelocity;
         }
 
-        public int NoteLength { get; private set; }
-        public int NoteOffset { get; private set; }
         public byte[] Data { get; private set; }
-        public short Detune { get; private set; }
-        public byte NoteOffVelocity { get; private set; }
     }
 
     [Flags]
     public enum VstTimeInfoFlags
     {
-        TransportChanged = 1,
         TransportPlaying = 2,
         TempoValid = 1024
     }

@@ -20,7 +20,6 @@ namespace Aleator.Tests
     public sealed class PluginHarness : IDisposable
     {
         public readonly StandInHost Host = new StandInHost();
-        public readonly MidiProcessor Processor;
         public readonly Session Session;
 
         public PluginHarness(double tempo = 600)
@@ -29,8 +28,7 @@ namespace Aleator.Tests
             var stub = new PluginCommandStub();
             stub.GetPluginInfo(Host);
             stub.Open();
-            Processor = (MidiProcessor)stub.Plugin.GetInstance<IVstMidiProcessor>();
-            Session = new Session(Processor, true);
+            Session = new Session((MidiProcessor)stub.Plugin.GetInstance<IVstMidiProcessor>(), true);
             // The preload is done when the note lists are set and the display note cleared.
             WaitFor(() => Session.Notes != null && Session.Notes.Count > 0 && Session.CurrentDisplayNote == null);
             // Reading Tempo, as the editor's binding does, hands the host's tempo to the clock.

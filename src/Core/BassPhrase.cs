@@ -235,7 +235,7 @@ namespace Aleator.Core
         {
             var position = Session.RndGenerator.Next(PlayableNotesInMeasure);
             var restBeats = new int[Session.RndGenerator.Next(m_progression.TotalMeasures)];
-            var lastDegree = Chord.ScaleDegree.I;
+            Chord.ScaleDegree? lastDegree = null;
             var note = (ConcreteNote)m_notefactory.GetNote();
             // Unfilled slots hold 0, so 0 always counts as present. The rests are therefore
             // distinct measures from 1 upward, and measure 0 always plays.

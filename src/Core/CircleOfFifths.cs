@@ -2,6 +2,7 @@ namespace Aleator.Core
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
 
     /// <summary>
     /// The keys, modes and the notes of the current key. Keys come in three bands of twelve:
@@ -59,8 +60,10 @@ namespace Aleator.Core
         /// <summary>
         /// Lays out Notes for the key in CurrentModeName: one note per scale note from
         /// Session.LowNote to Session.HighNote, with Interval its scale degree 0-6 and Octave counted
-        /// from the home tonic. Example: CMajor in Ionian gives MIDI 62 as D, Interval 1, Octave 0,
-        /// and 59 as B, Interval 6, Octave -1.
+        /// from the home tonic. The home octave (Octave 0) comes first, then the others from the
+        /// lowest up, so that a chord's first root, third and fifth are in the home octave.
+        /// Example: CMajor in Ionian gives MIDI 60 to 71 first, 62 as D, Interval 1, Octave 0, and
+        /// 59 as B, Interval 6, Octave -1.
         /// </summary>
         public static void SetKey(string key)
         {
@@ -82,7 +85,7 @@ namespace Aleator.Core
                 notes.Add(new ConcreteNote(chromatic, chromatic.ToString().Replace("Sharp", "#"), noteID, interval,
                     (int)Math.Floor(fromTonic / 12.0)));
             }
-            Notes = notes;
+            Notes = notes.OrderBy(n => n.Octave != 0).ToList();
         }
     }
 }

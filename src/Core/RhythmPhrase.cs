@@ -331,7 +331,7 @@ namespace Aleator.Core
             // One random position is left empty in every measure. Every other position gets a
             // chord.
             int step = Session.RndGenerator.Next(PlayableNotesInMeasure);
-            Chord.ScaleDegree previousChordDegree = Chord.ScaleDegree.I;
+            Chord.ScaleDegree? previousChordDegree = null;
 
 
             ConcreteNote RootNote = (ConcreteNote)m_notefactory.GetNote();

@@ -31,18 +31,20 @@ namespace Aleator.Tests
         }
 
         [Fact]
-        public void KeysLayOutTheirScaleFromTheHomeTonic()
+        public void KeysLayOutTheirScaleFromTheHomeTonicWithTheHomeOctaveFirst()
         {
             Assert.Equal(75, CircleOfFifths.Notes.Count);
             Assert.DoesNotContain(CircleOfFifths.Notes, n => n.NoteID == 61);
             ConcreteNote b = CircleOfFifths.Notes.Single(n => n.NoteID == 59);
             Assert.Equal(new object[] { "B", 6, -1 }, new object[] { b.Name, b.Interval, b.Octave });
+            Assert.Equal(new[] { 60, 62, 64, 65, 67, 69, 71, 0, 2 }, CircleOfFifths.Notes.Take(9).Select(n => n.NoteID));
 
             // The relative minor has the same notes, counted from its own tonic.
-            List<int> major = CircleOfFifths.Notes.Select(n => n.NoteID).ToList();
+            List<int> major = CircleOfFifths.Notes.Select(n => n.NoteID).OrderBy(id => id).ToList();
             CircleOfFifths.CurrentModeName = CircleOfFifths.ModeName.Aeolian;
             CircleOfFifths.SetKey("AMinor");
-            Assert.Equal(major, CircleOfFifths.Notes.Select(n => n.NoteID));
+            Assert.Equal(major, CircleOfFifths.Notes.Select(n => n.NoteID).OrderBy(id => id));
+            Assert.Equal(new[] { 69, 71, 72, 74, 76, 77, 79, 0 }, CircleOfFifths.Notes.Take(8).Select(n => n.NoteID));
             ConcreteNote a = CircleOfFifths.Notes.Single(n => n.NoteID == 69);
             Assert.Equal(new object[] { "A", 0, 0 }, new object[] { a.Name, a.Interval, a.Octave });
             Assert.Equal(-1, CircleOfFifths.Notes.Single(n => n.NoteID == 60).Octave);
@@ -94,21 +96,32 @@ namespace Aleator.Tests
         }
 
         [Fact]
-        public void EveryCompositionLoadsWithEachPartOnItsOwnChannel()
+        public void EveryCompositionLoadsWithEachPartOnItsOwnChannelAndInItsOctaves()
         {
+            var octaves = new Dictionary<Note.NoteType, int[]>
+            {
+                { Note.NoteType.Bass, new[] { -1, -1 } }, { Note.NoteType.Lead, new[] { -1, 1 } }, { Note.NoteType.Rhythm, new[] { 0, 0 } }
+            };
             var noteOn = new Dictionary<Note.NoteType, byte>
             {
                 { Note.NoteType.Drum, 0x99 }, { Note.NoteType.Bass, 0x93 }, { Note.NoteType.Lead, 0x94 }, { Note.NoteType.Rhythm, 0x95 }
             };
             using (var h = new PluginHarness())
             {
-                for (byte id = 1; id <= 3; id++)
+                // Each composition five times: the grid (Rigid) bass and chords, drawn at even
+                // odds, then start at least once on a tonic chord, in Ionian or the relative major.
+                for (int load = 0; load < 15; load++)
                 {
-                    h.ChangeCompositionTo(id);
+                    h.ChangeCompositionTo((byte)(load % 3 + 1));
                     foreach (ConcreteNote n in h.Session.CurrentComposition.Progressions.SelectMany(p => p.Notes))
                     {
                         Assert.Equal(noteOn[n.Type], n.NoteOnEvent.Data[0]);
                         Assert.Equal(noteOn[n.Type] - 0x10, n.NoteOffEvent.Data[0]);
+                        if (n.Type != Note.NoteType.Drum)
+                            Assert.InRange(n.Octave, octaves[n.Type][0], octaves[n.Type][1]);
+                        // The home octave starts on the key's tonic at or above middle C.
+                        if (n.Type == Note.NoteType.Rhythm)
+                            Assert.InRange(n.NoteID, 60, 82);
                     }
                 }
             }

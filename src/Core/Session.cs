@@ -814,7 +814,10 @@ namespace Aleator.Core
         selection = availableComps[RndGenerator.Next(upperBound)];
       }
       else
-        selection = playedints[playedints.GetUpperBound(0)];
+        // The last entry of the history is the composition that plays, so the one before it is
+        // reloaded. With none, the indexer throws ArgumentOutOfRangeException, which
+        // PreviousButton_Click catches, before the current composition changes.
+        selection = m_alreadyPlayed[m_alreadyPlayed.Count - 2].CompositionID;
       
 			// selection is 1-based.
 			XmlNode comp = m_compositionList.Item(selection - 1);

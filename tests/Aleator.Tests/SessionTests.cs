@@ -113,7 +113,7 @@ namespace Aleator.Tests
         }
 
         [Fact]
-        public void NextPlaysAnotherCompositionAndPreviousTheLastOnePlayed()
+        public void NextPlaysAnotherCompositionAndPreviousTheOnePlayedBeforeIt()
         {
             using (var h = new PluginHarness())
             {
@@ -124,9 +124,26 @@ namespace Aleator.Tests
                 Assert.Same(next.Progressions[0], next.CurrentProgression);
 
                 h.Session.ChangeComposition(-1);
-                Assert.NotSame(next, h.Session.CurrentComposition);
-                Assert.Equal(next.CompositionID, h.Session.CurrentComposition.CompositionID);
-                Assert.Equal(h.Session.CurrentComposition.Name, h.Session.MovementName);
+                Assert.Equal(opened.CompositionID, h.Session.CurrentComposition.CompositionID);
+                Assert.Equal(opened.Name, h.Session.MovementName);
+            }
+        }
+
+        [Fact]
+        public void PreviousWithNoEarlierCompositionThrowsWhatItsHandlerCatchesAndKeepsPlaying()
+        {
+            using (var h = new PluginHarness())
+            {
+                Composition opened = h.Session.CurrentComposition;
+                Assert.Throws<ArgumentOutOfRangeException>(() => h.Session.ChangeComposition(-1));
+                Assert.Same(opened, h.Session.CurrentComposition);
+
+                // Once all three have been played, the history is reset.
+                h.Session.ChangeComposition(1);
+                h.Session.ChangeComposition(1);
+                Composition last = h.Session.CurrentComposition;
+                Assert.Throws<ArgumentOutOfRangeException>(() => h.Session.ChangeComposition(-1));
+                Assert.Same(last, h.Session.CurrentComposition);
             }
         }
 

@@ -125,7 +125,7 @@ namespace Aleator
 		private void NoteComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != null)
+			if (comboBox.SelectedItem != null && Session != null)
 				Session.CurrentDisplayNote = (Aleator.Core.ConcreteNote)comboBox.SelectedItem;
 		}
 
@@ -164,16 +164,19 @@ namespace Aleator
 				Aleator.Core.Session.Kill();
 		}
 
+		// After Stop there is no session until Play makes one, so Pause and the moves do nothing.
 		private void PauseButton_Click(object sender, RoutedEventArgs e)
 		{
-			Session.HoldPhrase = true;
+			if (Session != null)
+				Session.HoldPhrase = true;
 		}
 
 		private void PreviousButton_Click(object sender, RoutedEventArgs e)
 		{
 			try
 			{
-				Session.ChangeComposition(-1);
+				if (Session != null)
+					Session.ChangeComposition(-1);
 			}
 			catch (ArgumentOutOfRangeException)
 			{
@@ -185,7 +188,8 @@ namespace Aleator
 		{
 			try
 			{
-				Session.ChangeComposition(1);
+				if (Session != null)
+					Session.ChangeComposition(1);
 			}
 			catch (ArgumentOutOfRangeException)
 			{
@@ -195,12 +199,28 @@ namespace Aleator
 
 		private void RewindButton_Click(object sender, RoutedEventArgs e)
 		{
-			Session.ChangeProgression(-1);
+			try
+			{
+				if (Session != null)
+					Session.ChangeProgression(-1);
+			}
+			catch (ArgumentOutOfRangeException)
+			{
+				MessageBox.Show("Already at the start of the movement.");
+			}
 		}
 
 		private void FastForwardButton_Click(object sender, RoutedEventArgs e)
 		{
-			Session.ChangeProgression(1);
+			try
+			{
+				if (Session != null)
+					Session.ChangeProgression(1);
+			}
+			catch (ArgumentOutOfRangeException)
+			{
+				MessageBox.Show("Already at the end of the movement.");
+			}
 		}
 
 		private void Session_Unload(object sender, EventArgs e)

@@ -138,7 +138,7 @@ namespace Aleator.Core
                         m_homeOctaveNotes.Clear();
                     }
                 }
-                catch (IndexOutOfRangeException)
+                catch (ArgumentOutOfRangeException)
                 {
                     continue;
                 }

@@ -29,6 +29,7 @@ namespace Aleator.Core
             v,
             V,
             vi,
+            viDim,
             VI,
             vii,
             viiDim,
@@ -54,6 +55,7 @@ namespace Aleator.Core
         ScaleDegree[] m_majorScaleDegrees;
         ScaleDegree[] m_minorScaleDegrees;
         ScaleDegree[] m_harmonicMinorScaleDegrees;
+        ScaleDegree[] m_melodicMinorScaleDegrees;
 
         List<ConcreteNote> m_roots;
         List<ConcreteNote> m_thirds;
@@ -113,6 +115,16 @@ namespace Aleator.Core
                 ScaleDegree.iv,
                 ScaleDegree.V,
                 ScaleDegree.VI,
+                ScaleDegree.viiDim
+            };
+
+            m_melodicMinorScaleDegrees = new[] {
+                ScaleDegree.i,
+                ScaleDegree.ii,
+                ScaleDegree.IIIAug,
+                ScaleDegree.IV,
+                ScaleDegree.V,
+                ScaleDegree.viDim,
                 ScaleDegree.viiDim
             };
 
@@ -203,7 +215,7 @@ namespace Aleator.Core
             else if (interval == 6 || interval == 7) m_token = Token.Diminished;
             else m_token = Token.Minor;
 
-            m_degree = m_minorScaleDegrees[interval - 1];
+            m_degree = m_melodicMinorScaleDegrees[interval - 1];
         }
 
         void NameHarmonicMinorChord(int interval)

@@ -319,7 +319,7 @@ namespace Aleator.Core
                         return theOne.KickResolution;
                     }
                     else if (m_noteID.ToString() == AppResources.SnareNoteNumber ||
-                            m_noteID.ToString() == AppResources.UtilityOnMessageID)
+                            m_noteID.ToString() == AppResources.SideStickNoteNumber)
                     {
                         return theOne.SnareResolution;
                     }
@@ -394,8 +394,9 @@ namespace Aleator.Core
         {
             get {
                 // For example, SessionResolution 4 and a note resolution of 2 give 2, and integer
-                // division drops any remainder. A drum note that matches none of the kick, snare
-                // or hi-hat numbers has resolution 0, so this throws DivideByZeroException.
+                // division drops any remainder. A drum note that matches none of the kick, snare,
+                // side-stick or hi-hat numbers has resolution 0, so this throws
+                // DivideByZeroException.
                 return Session.SessionResolution / this.Resolution;
             }
         }

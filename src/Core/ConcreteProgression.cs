@@ -137,7 +137,10 @@ namespace Aleator.Core {
                     if (m_clusterList.Count > 0)
                         this.LoadClusters(m);
 
-                    m.TotalBeats *= m.Multiplier;
+                    // A zero Multiplier keeps one pass; MelodyPhrase repeats it to fill the
+                    // progression.
+                    if (m.Multiplier > 0)
+                        m.TotalBeats *= m.Multiplier;
                 } else {
                     ConcreteProgression p = Composition.Progressions.Where(p2 => p2.CompositionID == this.CompositionID && p2.ProgressionID == this.ProgressionID).First();
                     m = (Melody)p.Melodies.Where(ml => ml.MelodyID == melodyid).First().Clone();
@@ -179,7 +182,7 @@ namespace Aleator.Core {
                         mcluster.Multiplier = 1;
                 } else {
                     mcluster = (MelodyCluster)m.Cluster.Where(cl => cl.ClusterID == mcluster.ClusterID).First().Clone();
-                    mcluster.Location = m.TotalBeats;
+                    mcluster.Location = m.TotalBeats + melody_beats;
                 }
 
                 m.TotalBeats += mcluster.Beats * mcluster.Multiplier;

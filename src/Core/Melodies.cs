@@ -333,6 +333,7 @@ namespace Aleator.Core
 
         // This section was built to build bass lines but not sure we need it.  
         private System.Collections.Generic.Dictionary<int, string> m_beatDictionary;
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
         public System.Collections.Generic.Dictionary<int, string> BeatDictionary
         {
             get

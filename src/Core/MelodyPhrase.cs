@@ -69,9 +69,14 @@ namespace Aleator.Core
                         m_largeClusterLength = large_clusters.OrderBy(lc => lc.Beats).Select(lc => lc.Beats).First();
 
                     // Zero means repeat the melody to fill the progression: 32 beats over a
-                    // 16-beat melody gives 2.
+                    // 16-beat melody gives 2. The melody then spans its repeats, as one loaded
+                    // with that Multiplier does.
                     if (melody.Multiplier == 0)
+                    {
                         melody.Multiplier = (byte)(m_progression.TotalBeats / melody.TotalBeats);
+                        m_totalBeats += melody.TotalBeats * (melody.Multiplier - 1);
+                        melody.TotalBeats *= melody.Multiplier;
+                    }
                     for (int m = 0; m < melody.Multiplier; m++)
                     {
                         if (m > 0)
@@ -211,22 +216,26 @@ namespace Aleator.Core
                 foreach (int coef in m_oldClusterBeats)
                 {
                     measure = mc.Location / m_progression.Numerator;
-                    // An offset past one measure moves to a later measure. With 4/4, coef 9 at
-                    // Location 0 gives measure 1, location 1.
+                    // An offset past the end of the measure moves to a later measure. With 4/4,
+                    // coef 9 at Location 0 gives measure 1, location 1, and coef 5 at Location 3
+                    // gives measure 1, location 3.
                     if (coef >= m_progression.Numerator * m_resolution)
                     {
-                        measure += coef / (m_progression.Numerator * m_resolution);
-                        location = (mc.Location % m_progression.Numerator) * m_resolution + coef - m_progression.Numerator * m_resolution;
+                        measure += ((mc.Location % m_progression.Numerator) * m_resolution + coef) / (m_progression.Numerator * m_resolution);
+                        location = ((mc.Location % m_progression.Numerator) * m_resolution + coef) % (m_progression.Numerator * m_resolution);
                     }
                     else
                     {
                         if (measure > 0)
                         {
                             measure += ((mc.Location + coef / m_resolution - (measure * m_progression.Numerator)) / m_progression.Numerator);
-                            location = (mc.Location % m_progression.Numerator) * m_resolution + coef;
+                            location = ((mc.Location % m_progression.Numerator) * m_resolution + coef) % (m_progression.Numerator * m_resolution);
                         }
                         else
-                            location = mc.Location * m_resolution + coef;
+                        {
+                            measure += (mc.Location * m_resolution + coef) / (m_progression.Numerator * m_resolution);
+                            location = (mc.Location * m_resolution + coef) % (m_progression.Numerator * m_resolution);
+                        }
                     }
                     // In a merged cluster, the notes come from the last sub-cluster starting at or
                     // before the position. Key 0 always exists, since the first sub-cluster's

@@ -428,10 +428,10 @@ namespace Aleator.Core
                 foreach (ConcreteNote note in location)
                 {
                     note.OffLocation = note.Location + count;
-                    // Off points at or past PlayableNotesInMeasure - 1 spill over. In the last
-                    // measure they are clamped to its final position. Elsewhere they move into the
-                    // next measure, e.g. with 8 positions an off at 8 becomes position 1 there.
-                    if (note.OffLocation >= PlayableNotesInMeasure - 1)
+                    // Off points past the measure's last position spill over. In the last measure
+                    // they are clamped to its final position. Elsewhere they move into the next
+                    // measure, e.g. with 8 positions an off at 8 becomes position 0 there.
+                    if (note.OffLocation >= PlayableNotesInMeasure)
                     {
                         if (note.Measure ==  Progression.TotalMeasures - 1)
                         {
@@ -440,7 +440,7 @@ namespace Aleator.Core
                         }
                         else
                         {
-                            note.OffLocation -= PlayableNotesInMeasure - 1;
+                            note.OffLocation -= PlayableNotesInMeasure;
                             note.OffMeasure = note.Measure + 1;
                         }
                     }

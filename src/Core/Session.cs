@@ -185,6 +185,14 @@ namespace Aleator.Core
 			Clock = new MidiInternalClock();
 			SetTempo();
 
+			// LoadComposition draws from the suite and keeps the history, as in the other
+			// constructor.
+			m_document = new XmlDocument();
+			m_document.LoadXml(Properties.Resources.Composition);
+			m_compositionList = m_document.SelectNodes("/Compositions/Composition");
+			m_compositionIDs = Enumerable.Range(1, m_compositionList.Count).Select(id => (byte)id).ToArray();
+			m_alreadyPlayed = new List<Composition>();
+
 			LoadComposition(highNote, lowNote);
 		}
 
@@ -724,20 +732,20 @@ namespace Aleator.Core
 					case CircleOfFifths.ModeName.Ionian :
 					{
 						// Each mode owns a band of key numbers: Aeolian 0–11, Ionian 12–23,
-						// harmonic minor 24–35. Random.Next excludes its upper bound, so random
-						// picks stop one short of each band's top. An unmatched mode leaves
-						// m_keyNumber unchanged.
-						m_keyNumber = RndGenerator.Next(12, 23);
+						// harmonic minor 24–35. Random.Next excludes its upper bound, so each
+						// bound is one past the band's top. An unmatched mode leaves m_keyNumber
+						// unchanged.
+						m_keyNumber = RndGenerator.Next(12, 24);
 						break;
 					}
 					case CircleOfFifths.ModeName.Aeolian :
 					{
-						m_keyNumber = RndGenerator.Next(0, 11);
+						m_keyNumber = RndGenerator.Next(0, 12);
 						break;
 					}
 					case CircleOfFifths.ModeName.HarmonicMinor :
 					{
-						m_keyNumber = RndGenerator.Next(24, 35);
+						m_keyNumber = RndGenerator.Next(24, 36);
 						break;
 					}
 				}

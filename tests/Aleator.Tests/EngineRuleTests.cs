@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Resources;
 using System.Threading.Tasks;
+using System.Xml.Serialization;
 using Aleator.Core;
 using Aleator.Core.Techniques;
 using Xunit;
@@ -55,6 +58,7 @@ namespace Aleator.Tests
         [InlineData(CircleOfFifths.ModeName.Aeolian, "AMinor", 2, "BDiminished (iiDim)", "B", "D", "F")]
         [InlineData(CircleOfFifths.ModeName.HarmonicMinor, "AHarmonicMinor", 3, "CAugmented (IIIAug)", "C", "E", "G#")]
         [InlineData(CircleOfFifths.ModeName.HarmonicMinor, "AHarmonicMinor", 7, "G#Diminished (viiDim)", "G#", "B", "D")]
+        [InlineData(CircleOfFifths.ModeName.MelodicMinor, "AMinor", 6, "F#Diminished (viDim)", "F#", "A", "C")]
         public void ChordsAreNamedByModeAndDegree(CircleOfFifths.ModeName mode, string key, int degree, string name,
             string root, string third, string fifth)
         {
@@ -82,7 +86,7 @@ namespace Aleator.Tests
 
                 CircleOfFifths.CurrentModeName = CircleOfFifths.ModeName.Ionian;
                 int key = (int)h.Session.SetKey();
-                Assert.InRange(key, 12, 22);
+                Assert.InRange(key, 12, 23);
                 // Dominant steps down to CMajor (12), then wraps to the band's top, GMajor.
                 Assert.Equal(CircleOfFifths.Key.GMajor, h.Session.SetKey(string.Join(",", Enumerable.Repeat("Dominant", key - 11))));
                 Assert.Equal(CircleOfFifths.Key.CMajor, h.Session.SetKey("Subdominant"));
@@ -203,19 +207,28 @@ namespace Aleator.Tests
                 Assert.Throws<Exception>(() => Vibe.Instance.Generate(oddPhrase));
             }
 
-            // A one-measure phrase of Steppers may draw a hi-hat on every one of its 16 slots.
-            var steppers = new DrumPhrase(NewProgression(4, 4));
-            steppers.PhraseRhythm = DrumPhrase.Rhythms.Last(r => r.RhythmName == "Steppers");
+            // A one-measure phrase of Steppers may draw a hi-hat on every one of its 16 slots. In
+            // every even meter, each rhythm's kicks and hi-hats fit the grid, and the snare may be
+            // a side stick.
+            int sideSticks = 0;
             Task filling = Task.Run(() =>
             {
-                for (int i = 0; i < 100; i++)
-                {
-                    Vibe.Instance.Generate(steppers);
-                    AssertOnGrid(steppers);
-                }
+                foreach (byte numerator in new byte[] { 2, 4, 6, 8 })
+                    foreach (string rhythm in new[] { "OneDrop", "Steppers", "Rock" })
+                    {
+                        var vibe = new DrumPhrase(NewProgression(numerator, numerator));
+                        vibe.PhraseRhythm = DrumPhrase.Rhythms.Last(r => r.RhythmName == rhythm);
+                        for (int i = 0; i < 100; i++)
+                        {
+                            Vibe.Instance.Generate(vibe);
+                            AssertOnGrid(vibe);
+                            sideSticks += vibe.Notes.Count(n => n.NoteID == DrumPhrase.SideStickNum);
+                        }
+                    }
             });
             Assert.Same(filling, await Task.WhenAny(filling, Task.Delay(TimeSpan.FromSeconds(30))));
             await filling;
+            Assert.True(sideSticks > 0);
         }
 
         private static void AssertOnGrid(DrumPhrase dp)
@@ -260,6 +273,47 @@ namespace Aleator.Tests
             var phrase = new ConcretePhrase { Resolution = 2 };
             phrase.Resolution = value;
             Assert.Equal(resolution, phrase.Resolution);
+        }
+
+        [Theory]
+        [InlineData(12, 1, 1, 12)]
+        [InlineData(3, 4, 1, 12)]
+        [InlineData(2, 2, 0, 16)]
+        public void LeadNotesFallInsideTheirMeasureAndProgressionOnceEach(int clusterBeats, int clusters, int multiplier,
+            int totalBeats)
+        {
+            // A cluster of three measures, clusters that start mid-measure, and a melody of one
+            // measure that a zero Multiplier repeats to fill the progression.
+            ConcreteProgression p = NewProgression(4, totalBeats);
+            p.Melodies.Add(new Melody
+            {
+                Multiplier = (byte)multiplier, TotalBeats = clusterBeats * clusters,
+                Cluster = Enumerable.Range(0, clusters).Select(c => new MelodyCluster
+                    { ClusterID = 1, Beats = (byte)clusterBeats, Notes = "1,3,5", Multiplier = 1, Location = c * clusterBeats }).ToArray()
+            });
+            for (int i = 0; i < 20; i++)
+            {
+                var lead = new MelodyPhrase(p);
+                Assert.All(lead.Notes, n =>
+                {
+                    Assert.InRange(n.Location, 0, 7);
+                    Assert.InRange(n.Measure, 0, p.TotalMeasures - 1);
+                });
+                Assert.Equal(lead.Notes.Count, lead.Notes.Select(n => n.Measure * 8 + n.Location).Distinct().Count());
+            }
+        }
+
+        [Fact]
+        public void MelodyDataReadsAndWritesThroughTheXmlSerializer()
+        {
+            var serializer = new XmlSerializer(typeof(Melodies));
+            string xml = new ResourceManager("Aleator.Properties.Resources", typeof(Melodies).Assembly).GetString("Melody");
+            var melodies = (Melodies)serializer.Deserialize(new StringReader(xml));
+            Assert.Equal(7, melodies.Melody.Length);
+            var written = new StringWriter();
+            serializer.Serialize(written, melodies);
+            melodies = (Melodies)serializer.Deserialize(new StringReader(written.ToString()));
+            Assert.Equal("4,6,5", melodies.Melody[0].Cluster[1].Notes);
         }
 
         [Fact]

@@ -39,6 +39,17 @@ namespace Aleator.Tests
         }
 
         [Fact]
+        public void ASessionMadeForANoteRangeLoadsACompositionOfTheSuite()
+        {
+            using (new PluginHarness())
+            {
+                var ranged = new Session(127, 0);
+                Assert.InRange(ranged.CurrentComposition.CompositionID, 1, 3);
+                Assert.NotEmpty(ranged.CurrentComposition.Progressions[0].Notes);
+            }
+        }
+
+        [Fact]
         public void PlaySendsEveryPartAtTheHostTempoThenTheNextProgression()
         {
             using (var h = new PluginHarness(600))

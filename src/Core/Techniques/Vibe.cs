@@ -65,11 +65,11 @@ namespace Aleator.Core.Techniques
         }
         /// <summary>
         /// These are kick grid slots at two per beat. In 4/4 the picks come from {2, 6}, {0, 4} and
-        /// {1, 3, 5, 7}, all inside the 8-slot grid.
+        /// {1, 3, 5, 7}, all inside the 8-slot grid; the arrays cover meters up to 8 beats.
         /// </summary>
-        private static int[] m_onedrops = { 2, 6, 10 };
-        private static int[] m_rockers = { 0, 4, 8 };
-        private static int[] m_steppers = { 1, 3, 5, 7, 9, 11 };
+        private static int[] m_onedrops = { 2, 6, 10, 14 };
+        private static int[] m_rockers = { 0, 4, 8, 12 };
+        private static int[] m_steppers = { 1, 3, 5, 7, 9, 11, 13, 15 };
 
         //now we build the notes proper!!!! for the kitkat
         private static void BuildKick(DrumPhrase dp)
@@ -177,15 +177,17 @@ namespace Aleator.Core.Techniques
             //random side or snare
             int onm;
             int offm;
-            // This is one draw per phrase, so every snare note uses either the snare messages or
-            // the side-stick messages.
+            int num;
+            // This is one draw per phrase, so every snare note is either a snare or a side stick.
             if (Session.RndGenerator.Next(2) == 0)
             {
+                num = DrumPhrase.SnareNum;
                 onm = DrumPhrase.SnareOnMessageNumber;
                 offm = DrumPhrase.SnareOffMessageNumber;
             }
             else
             {
+                num = DrumPhrase.SideStickNum;
                 onm = DrumPhrase.SideStickOnMessageNumber;
                 offm = DrumPhrase.SideStickOffMessageNumber;
             }
@@ -200,7 +202,7 @@ namespace Aleator.Core.Techniques
 
                 if (!dp.SnareNotes.Where(k => k != null && k.Location == m_location).Any())
                 {
-                    dp.SnareNotes[counter] = (ConcreteNote)m_notefactory.GetNote(m_location, 0, DrumPhrase.SnareNum,
+                    dp.SnareNotes[counter] = (ConcreteNote)m_notefactory.GetNote(m_location, 0, num,
                          onm, offm, dp);
                     dp.Notes.Add(dp.SnareNotes[counter]);
                     counter++;
@@ -217,7 +219,7 @@ namespace Aleator.Core.Techniques
                 {
                     cn = dp.SnareNotes[counter % len];
                     dp.SnareNotes[counter] = (ConcreteNote)m_notefactory.GetNote(cn.Location, j,
-                        DrumPhrase.SnareNum, onm, offm, dp);
+                        num, onm, offm, dp);
                     dp.Notes.Add(dp.SnareNotes[counter]);
                     counter++;
                 }
@@ -250,7 +252,7 @@ namespace Aleator.Core.Techniques
                     if (dp.SnareNotes.Where(k => k != null && k.Location == m_location && k.Measure == m_measure).Count() == 0)
                     {
                         dp.SnareNotes[counter] = (ConcreteNote)m_notefactory.GetNote(m_location, m_measure,
-                            DrumPhrase.SnareNum, onm, offm, dp);
+                            num, onm, offm, dp);
                         dp.Notes.Add(dp.SnareNotes[counter]);
                         counter++;
                     }
@@ -353,9 +355,10 @@ namespace Aleator.Core.Techniques
             int highhat = 0;
             bool flag = false;
             // Lets give some semblance of boundaries or else the number
-            // of notes quickly get to enormous quantities
+            // of notes quickly get to enormous quantities. At most every kick slot (Numerator * 2 a
+            // measure) is filled.
             int min = 2 * dp.Progression.TotalMeasures;
-            int max = 8 * dp.Progression.TotalMeasures;
+            int max = dp.Progression.Numerator * 2 * dp.Progression.TotalMeasures;
             m_normal.Sigma = .5;
             // Mu is the mean number of kicks per measure. In 4/4 it is 2 for OneDrop, 4 for
             // Steppers and 8 otherwise. Numerator / 2 is integer division.
@@ -382,8 +385,9 @@ namespace Aleator.Core.Techniques
 
             flag = false;
             // Beta is raised before Alpha, so Alpha never exceeds Beta between the two
-            // assignments. With 2 measures, Beta becomes 32 and then Alpha becomes 16.
-            m_continuous.Beta = dp.Progression.TotalMeasures * 16;
+            // assignments. With 2 measures, Beta becomes 32 and then Alpha becomes 16. Beta is at
+            // most the Numerator * 4 hi-hat slots a measure, 8 in 2/4.
+            m_continuous.Beta = dp.Progression.TotalMeasures * Math.Min(16, dp.Progression.Numerator * 4);
             m_continuous.Alpha = dp.Progression.TotalMeasures * 8;
             if (!flag)
             {

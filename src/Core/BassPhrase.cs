@@ -72,8 +72,8 @@ namespace Aleator.Core
         /// </summary>
         protected override void Tight()
         {
-            Chord e;
-            ConcreteNote i;
+            Chord chord;
+            ConcreteNote note;
             // Integer division: 10 notes over 4 measures gives 2 per measure, with 2 left for the
             // last pass. Below one note per measure this is 0, and only the last pass places
             // notes.
@@ -83,7 +83,7 @@ namespace Aleator.Core
             m_continuous.Alpha = 0;
             m_rayleigh.Sigma = 3;
             int beatbase = 0;
-            int notecounter = 0;
+            int attempts = 0;
             this.m_measure = 0;
             // Ends only once GetBeat has produced measurenoteTotal distinct locations, so that
             // count must not exceed the locations it can return.
@@ -95,16 +95,16 @@ namespace Aleator.Core
                     // The chord in force is the one with the greatest key at or before the beat.
                     // Location 5 at resolution 2 is beat 2. First() throws if no chord key is that
                     // low.
-                    e = (from ch in Progression.Chords where ch.Key <= m_location / m_resolution orderby ch.Key
+                    chord = (from ch in Progression.Chords where ch.Key <= m_location / m_resolution orderby ch.Key
                             descending select ch.Value).First();
-                    m_homeOctaveNotes.AddRange(from k in e.Notes where k.Octave == Session.LowOctave select k);
+                    m_homeOctaveNotes.AddRange(from k in chord.Notes where k.Octave == Session.LowOctave select k);
                     // Next(0) returns 0, so a chord with no note in Session.LowOctave makes this
                     // index throw.
-                    i = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
-                    m_noteNum = i.NoteID;
-                    ChordInterval = e.GetChordInterval(i);
-                    m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, 0, i, m_noteOnMessageNumber, m_noteOffMessageNumber,
-                        this, e.DisplayName));
+                    note = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
+                    m_noteNum = note.NoteID;
+                    ChordInterval = chord.GetChordInterval(note);
+                    m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, 0, note, m_noteOnMessageNumber, m_noteOffMessageNumber,
+                        this, chord.DisplayName));
                     localNoteCounter++;
                     // Cleared so the next chord's tones are not mixed into the pick.
                     m_homeOctaveNotes.Clear();
@@ -127,13 +127,13 @@ namespace Aleator.Core
                         m_location = m_notes[localNoteCounter % measurenoteTotal].Location;
                         // Chord keys count beats across the whole progression, hence the measure
                         // offset beatbase.
-                        e = (from ch in Progression.Chords where ch.Key <= beatbase + m_location / m_resolution
+                        chord = (from ch in Progression.Chords where ch.Key <= beatbase + m_location / m_resolution
                              orderby ch.Key descending select ch.Value).First();
-                        m_homeOctaveNotes.AddRange(from k in e.Notes where k.Octave == Session.LowOctave select k);
-                        i = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
-                        ChordInterval = e.GetChordInterval(i);
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, measurecounter, i, m_noteOnMessageNumber, m_noteOffMessageNumber,
-                            this, e.DisplayName));
+                        m_homeOctaveNotes.AddRange(from k in chord.Notes where k.Octave == Session.LowOctave select k);
+                        note = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
+                        ChordInterval = chord.GetChordInterval(note);
+                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, measurecounter, note, m_noteOnMessageNumber, m_noteOffMessageNumber,
+                            this, chord.DisplayName));
                         localNoteCounter++;
                         m_homeOctaveNotes.Clear();
                     }
@@ -145,14 +145,14 @@ namespace Aleator.Core
             }
             // A location counts as taken if any measure has a note there, so what is collected is
             // empty in every measure.
-            var tempArray = new List<int>();
+            var freeLocations = new List<int>();
             var nonnullnotes = m_notes.Where(k => k != null).ToList();
             try
             {
                 for (int beatNumber = 0; beatNumber < PlayableNotesInMeasure; beatNumber++)
                 {
                     if (nonnullnotes.Where(k => k.Location == beatNumber).Count() == 0)
-                        tempArray.Add(beatNumber);
+                        freeLocations.Add(beatNumber);
                 }
             }
             catch (NullReferenceException nu)
@@ -161,34 +161,34 @@ namespace Aleator.Core
             }
 
             // With no such location, notes beyond TotalMeasures * measurenoteTotal are not placed.
-            if (tempArray.Count > 0)
+            if (freeLocations.Count > 0)
             {
                 // The remainder here is below TotalMeasures, and a free location is open in every
                 // measure, so one location can hold all of it. A new location is drawn after every
                 // TotalMeasures attempts.
-                this.m_location = tempArray[Session.RndGenerator.Next(tempArray.Count)];
+                this.m_location = freeLocations[Session.RndGenerator.Next(freeLocations.Count)];
                 while (localNoteCounter < m_noteTotal)
                 {
                     this.m_measure = Session.RndGenerator.Next(m_progression.TotalMeasures);
-                    if (notecounter == m_progression.TotalMeasures)
+                    if (attempts == m_progression.TotalMeasures)
                     {
-                        notecounter = 0;
-                        this.m_location = tempArray[Session.RndGenerator.Next(tempArray.Count)];
+                        attempts = 0;
+                        this.m_location = freeLocations[Session.RndGenerator.Next(freeLocations.Count)];
                     }
                     if ((from k in m_notes where k != null && k.Location == m_location && k.Measure == m_measure select k).Count() == 0)
                     {
                         beatbase = this.m_measure * m_progression.Numerator;
-                        e = (from ch in Progression.Chords where ch.Key <= beatbase + m_location / m_resolution
+                        chord = (from ch in Progression.Chords where ch.Key <= beatbase + m_location / m_resolution
                              orderby ch.Key descending select ch.Value).First();
-                        m_homeOctaveNotes.AddRange(from k in e.Notes where k.Octave == Session.LowOctave select k);
-                        i = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
-                        ChordInterval = e.GetChordInterval(i);
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, m_measure, i, m_noteOnMessageNumber, m_noteOffMessageNumber,
-                            this, e.DisplayName));
+                        m_homeOctaveNotes.AddRange(from k in chord.Notes where k.Octave == Session.LowOctave select k);
+                        note = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
+                        ChordInterval = chord.GetChordInterval(note);
+                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, m_measure, note, m_noteOnMessageNumber, m_noteOffMessageNumber,
+                            this, chord.DisplayName));
                         localNoteCounter++;
                         m_homeOctaveNotes.Clear();
                     }
-                    notecounter++;
+                    attempts++;
                 }
             }
             AddRests();
@@ -212,14 +212,14 @@ namespace Aleator.Core
                 if ((from k in m_notes where k != null && k.Location == m_location && k.Measure == m_measure select k).Any() == false)
                 {
                     var beatbase = m_progression.Numerator * m_measure;
-                    var chordlist = (from ch in Progression.Chords where ch.Key <= beatbase + m_location / m_resolution
+                    var chord = (from ch in Progression.Chords where ch.Key <= beatbase + m_location / m_resolution
                                      orderby ch.Key descending select ch.Value).First();
-                    m_homeOctaveNotes.AddRange(from k in chordlist.Notes where k.Octave == Session.LowOctave select k);
+                    m_homeOctaveNotes.AddRange(from k in chord.Notes where k.Octave == Session.LowOctave select k);
                     var note = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
-                    ChordInterval = chordlist.GetChordInterval(note);
+                    ChordInterval = chord.GetChordInterval(note);
                     m_noteNum = note.NoteID;
                     m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, m_measure, note, m_noteOnMessageNumber,
-                        m_noteOffMessageNumber, this, chordlist.DisplayName));
+                        m_noteOffMessageNumber, this, chord.DisplayName));
                     i++;
                     m_homeOctaveNotes.Clear();
                 }
@@ -234,17 +234,17 @@ namespace Aleator.Core
         protected override void Rigid()
         {
             var position = Session.RndGenerator.Next(PlayableNotesInMeasure);
-            var restBeats = new int[Session.RndGenerator.Next(m_progression.TotalMeasures)];
+            var restMeasures = new int[Session.RndGenerator.Next(m_progression.TotalMeasures)];
             Chord.ScaleDegree? lastDegree = null;
             var note = (ConcreteNote)m_notefactory.GetNote();
             // Unfilled slots hold 0, so 0 always counts as present. The rests are therefore
             // distinct measures from 1 upward, and measure 0 always plays.
-            for (var i = 0; i < restBeats.Count(); )
+            for (var i = 0; i < restMeasures.Count(); )
             {
                 m_measure = Session.RndGenerator.Next(m_progression.TotalMeasures);
-                if (restBeats.Contains(m_measure) == false)
+                if (restMeasures.Contains(m_measure) == false)
                 {
-                    restBeats[i] = m_measure;
+                    restMeasures[i] = m_measure;
                     i += 1;
                 }
             }
@@ -253,7 +253,7 @@ namespace Aleator.Core
                 var beatbase = m_progression.Numerator * (measureCounter);
                 for (var b = 0; b < PlayableNotesInMeasure; b++)
                 {
-                    if (restBeats.Contains(measureCounter) == false && position != b)
+                    if (restMeasures.Contains(measureCounter) == false && position != b)
                     {
                         var chord = (from ch in Progression.Chords where ch.Key <= beatbase + b / m_resolution
                                      orderby ch.Key descending select ch.Value).First();

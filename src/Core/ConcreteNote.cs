@@ -313,19 +313,19 @@ namespace Aleator.Core
                     // InvalidCastException when such a note's phrase is not a DrumPhrase. A null
                     // phrase gives null here, and reading a resolution from it throws
                     // NullReferenceException.
-                    DrumPhrase theOne = ((DrumPhrase)(object)m_phrase);
+                    DrumPhrase drumPhrase = ((DrumPhrase)(object)m_phrase);
                     if (m_noteID.ToString() == AppResources.KickNoteNumber)
                     {
-                        return theOne.KickResolution;
+                        return drumPhrase.KickResolution;
                     }
                     else if (m_noteID.ToString() == AppResources.SnareNoteNumber ||
                             m_noteID.ToString() == AppResources.SideStickNoteNumber)
                     {
-                        return theOne.SnareResolution;
+                        return drumPhrase.SnareResolution;
                     }
                     else if (m_noteID.ToString() == AppResources.HiHatNoteNumber)
                     {
-                        return theOne.HiHatResolution;
+                        return drumPhrase.HiHatResolution;
                     }
                     else
                         return 0;
@@ -531,15 +531,15 @@ namespace Aleator.Core
                 return 1;
 
             // Any argument that is not a ConcreteNote throws ArgumentException.
-            ConcreteNote NoteInList = obj as ConcreteNote;
-            if (NoteInList != null)
+            ConcreteNote noteInList = obj as ConcreteNote;
+            if (noteInList != null)
             {
                 // Notes order by measure, then by location within the measure. Two notes at the
                 // same measure and location compare equal whatever their pitch or part.
-                if (this.m_measure == NoteInList.m_measure)
-                    return m_location.CompareTo(NoteInList.m_location);
+                if (this.m_measure == noteInList.m_measure)
+                    return m_location.CompareTo(noteInList.m_location);
                 else
-                    return m_measure.CompareTo(NoteInList.m_measure);
+                    return m_measure.CompareTo(noteInList.m_measure);
             }
             else
                 throw new ArgumentException("Object is not a note");

@@ -52,7 +52,7 @@ namespace Aleator.Core
         protected double m_mu;
         protected int m_spacer;
 
-        private string cp;
+        private string m_chordInterval;
 
         protected double m_sigma = 2.0;
         public override ConcreteProgression Progression
@@ -105,8 +105,8 @@ namespace Aleator.Core
 
         public override string ChordInterval 
         { 
-            get => cp;
-            set => cp = value;
+            get => m_chordInterval;
+            set => m_chordInterval = value;
         }
 
         protected override void SetTotals(double sigma = 2.0)
@@ -166,25 +166,25 @@ namespace Aleator.Core
             {
                 int additional = this.Progression.TotalMeasures - p.Progression.TotalMeasures;
                 int groupcount = p.Progression.TotalMeasures;
-                ConcreteNote nn = null;
+                ConcreteNote copy = null;
                 var newNotes = new List<ConcreteNote>();
                 // With a 4-measure source and a 6-measure target, additional is 2, so notes from
                 // measures 0–1 reappear in measures 4–5.
                 foreach (var n in p.Notes.Where(n => n.Measure < additional))
                 {
                     if (this.GetType() == typeof(DrumPhrase))
-                        nn = (ConcreteNote)m_notefactory.GetNote(n.Location, n.Measure + groupcount, n.NoteID, n.MessageOnID, n.MessageOffID, this);
+                        copy = (ConcreteNote)m_notefactory.GetNote(n.Location, n.Measure + groupcount, n.NoteID, n.MessageOnID, n.MessageOffID, this);
                     else
                     {
                         // Set before GetNote, which receives this phrase. The setter may reject
                         // the value and keep the old one.
                         this.Resolution = p.Resolution;
-                        nn = (ConcreteNote)m_notefactory.GetNote(n.Location, n.Measure + groupcount, n, n.MessageOnID, n.MessageOffID, this);
+                        copy = (ConcreteNote)m_notefactory.GetNote(n.Location, n.Measure + groupcount, n, n.MessageOnID, n.MessageOffID, this);
                     }
                     // Shifting the off measure by the same offset keeps each note's length.
-                    nn.OffMeasure = n.OffMeasure + groupcount;
-                    nn.OffLocation = n.OffLocation;
-                    newNotes.Add(nn);
+                    copy.OffMeasure = n.OffMeasure + groupcount;
+                    copy.OffLocation = n.OffLocation;
+                    newNotes.Add(copy);
                 }
                 Notes.AddRange(p.Notes);  
                 Notes.AddRange(newNotes);

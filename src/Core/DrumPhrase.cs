@@ -133,33 +133,33 @@ namespace Aleator.Core
             // give type 2 and 5–9 give type 3.
             var rndDraw = Session.RndGenerator.Next(10);
 
-            List<Rhythm> TempList = new List<Rhythm>();
+            List<Rhythm> candidates = new List<Rhythm>();
             if (Progression.Numerator % 2 == 0)
             {
-                if (rndDraw == 0) TempList = Rhythms.Where(r => r.RhythmType == 3).ToList();
-                else if (rndDraw < 4) TempList = Rhythms.Where(r => r.RhythmType == 1).ToList();
-                else if (rndDraw < 7) TempList = Rhythms.Where(r => r.RhythmType == 2).ToList();
-                else TempList = Rhythms.Where(r => r.RhythmType == 4).ToList();
+                if (rndDraw == 0) candidates = Rhythms.Where(r => r.RhythmType == 3).ToList();
+                else if (rndDraw < 4) candidates = Rhythms.Where(r => r.RhythmType == 1).ToList();
+                else if (rndDraw < 7) candidates = Rhythms.Where(r => r.RhythmType == 2).ToList();
+                else candidates = Rhythms.Where(r => r.RhythmType == 4).ToList();
             }
             else
             {
-                if (rndDraw < 5) TempList = Rhythms.Where(r => r.RhythmType == 2).ToList();
-                else TempList = Rhythms.Where(r => r.RhythmType == 3).ToList();
+                if (rndDraw < 5) candidates = Rhythms.Where(r => r.RhythmType == 2).ToList();
+                else candidates = Rhythms.Where(r => r.RhythmType == 3).ToList();
             }
 
 
             // Always the last matching entry in file order. An empty list throws, so LoadRhythms
             // must have run and the data must hold every type the meter can draw.
-            this.PhraseRhythm = TempList[TempList.Count - 1];
+            this.PhraseRhythm = candidates[candidates.Count - 1];
 
         }
         protected override void CopyToPhrase(ConcretePhrase p)
         {
             // Throws InvalidCastException unless p is a DrumPhrase.
-            var temp = (DrumPhrase)p;
-            (this).KickResolution = temp.KickResolution;
-            (this).SnareResolution = temp.SnareResolution;
-            (this).HiHatResolution = temp.HiHatResolution;
+            var source = (DrumPhrase)p;
+            (this).KickResolution = source.KickResolution;
+            (this).SnareResolution = source.SnareResolution;
+            (this).HiHatResolution = source.HiHatResolution;
             base.CopyToPhrase(p);
         }
     }

@@ -292,16 +292,16 @@ namespace Aleator.Core
         private void Multiply()
         {
             // Number of copies of the phrase: 32 total beats over 16 phrase beats gives 2, each
-            // shifted by totmeas measures.
-            int totbeats = m_progression.TotalBeats / m_totalBeats;
-            int totmeas = m_totalBeats / m_progression.Numerator;
+            // shifted by measuresPerRepeat measures.
+            int repeats = m_progression.TotalBeats / m_totalBeats;
+            int measuresPerRepeat = m_totalBeats / m_progression.Numerator;
             // A snapshot is taken so that added copies are not copied again.
             ConcreteNote[] copies = new ConcreteNote[m_notes.Count];
             m_notes.CopyTo(copies);
-            for (int offsetcounter = 1; offsetcounter < totbeats; offsetcounter++)
+            for (int offsetcounter = 1; offsetcounter < repeats; offsetcounter++)
             {
                 foreach (ConcreteNote no in copies)
-                    m_notes.Add(m_notefactory.GetNote(no.Location, (totmeas * offsetcounter) + no.Measure, no, m_noteOnMessageNumber, m_noteOffMessageNumber, this, null));
+                    m_notes.Add(m_notefactory.GetNote(no.Location, (measuresPerRepeat * offsetcounter) + no.Measure, no, m_noteOnMessageNumber, m_noteOffMessageNumber, this, null));
             }
         }
 

@@ -124,21 +124,21 @@ namespace Aleator.Core
             m_rayleigh.Sigma = 3;
 
             // Integer division, e.g. 10 chords over 4 measures gives 2 per measure.
-            int notepertug = m_chordTotal / m_progression.TotalMeasures;
-            // The cap lets the loop below finish. It needs notepertug distinct positions in
+            int chordsPerMeasure = m_chordTotal / m_progression.TotalMeasures;
+            // The cap lets the loop below finish. It needs chordsPerMeasure distinct positions in
             // measure 0, and a measure has only PlayableNotesInMeasure of them.
-            if (notepertug > PlayableNotesInMeasure) notepertug = PlayableNotesInMeasure;
+            if (chordsPerMeasure > PlayableNotesInMeasure) chordsPerMeasure = PlayableNotesInMeasure;
             int count = 0;
             int beatbase = 0;
-            int tug = 0;
+            int attempts = 0;
 
             ConcreteNote RootNote = (ConcreteNote) m_notefactory.GetNote();
             ConcreteNote ThirdNote = (ConcreteNote)m_notefactory.GetNote();
             ConcreteNote FifthNote = (ConcreteNote)m_notefactory.GetNote();
             Chord c;
 
-            m_measure = 0; //tug 0
-            while (count < notepertug)
+            m_measure = 0;
+            while (count < chordsPerMeasure)
             {
 
                 GetBeat();
@@ -182,7 +182,7 @@ namespace Aleator.Core
             {
 
                 beatbase = i * m_progression.Numerator;
-                if (count > m_progression.TotalMeasures * notepertug)
+                if (count > m_progression.TotalMeasures * chordsPerMeasure)
                 {
                     break;
                 }
@@ -193,7 +193,7 @@ namespace Aleator.Core
                     // Reuses measure 0's positions in every later measure. Each chord appended
                     // three notes, so index j * 3 is the root of the j-th chord placed in measure
                     // 0. This relies on measure 0's chords being the first entries in m_notes.
-                    for (int j = 0; j < notepertug; j++)
+                    for (int j = 0; j < chordsPerMeasure; j++)
                     {
                         //make sure we're not replacing m_location at beginning of new measure
                         if (j == 0)
@@ -241,7 +241,7 @@ namespace Aleator.Core
             }
 
             //remaining
-            List<int> ls = new List<int>();
+            List<int> freeLocations = new List<int>();
             List<ConcreteNote> notes = m_notes.Where(k=> k != null).ToList<ConcreteNote>();
 
             try
@@ -249,7 +249,7 @@ namespace Aleator.Core
                 for (int i = 0; i < PlayableNotesInMeasure; i++)
                 {
                     if (notes.Where(k => k.Location == i).Count() == 0)
-                        ls.Add(i);
+                        freeLocations.Add(i);
 
                 }
             }
@@ -259,26 +259,26 @@ namespace Aleator.Core
             }
 
 
-            // ls holds positions with no note in any measure. If none are free, this pass is
-            // skipped and count may stay below m_noteTotal.
-            if (ls.Count > 0)
+            // freeLocations holds positions with no note in any measure. If none are free, this
+            // pass is skipped and count may stay below m_noteTotal.
+            if (freeLocations.Count > 0)
             {
 
                 //random continuous measure location (phrase lacks anything playable at)
-                m_location = ls[Session.RndGenerator.Next(ls.Count)];
+                m_location = freeLocations[Session.RndGenerator.Next(freeLocations.Count)];
 
 
                 // Measures are drawn at random with repeats, so an attempt on an occupied slot
-                // adds nothing. tug counts attempts, and after TotalMeasures of them a new free
+                // adds nothing. attempts counts them, and after TotalMeasures of them a new free
                 // position is chosen.
                 while (count < m_noteTotal)
                 {
 
                     m_measure = Session.RndGenerator.Next(m_progression.TotalMeasures);
-                    if (tug == m_progression.TotalMeasures)
+                    if (attempts == m_progression.TotalMeasures)
                     {
-                        tug = 0;
-                        m_location = ls[Session.RndGenerator.Next(ls.Count)]; //if we need more than one spot in a measure
+                        attempts = 0;
+                        m_location = freeLocations[Session.RndGenerator.Next(freeLocations.Count)]; //if we need more than one spot in a measure
 
                     }
 
@@ -319,7 +319,7 @@ namespace Aleator.Core
 
                     }
 
-                    tug++;
+                    attempts++;
                 }
             }
 

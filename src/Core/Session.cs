@@ -809,10 +809,10 @@ namespace Aleator.Core
 			if (m_alreadyPlayed.Count == m_compositionIDs.Count())
         m_alreadyPlayed.Clear();
 
-      byte[] playedints = m_alreadyPlayed.Where(played => played != null).Select(played => played.CompositionID).ToArray();
+      byte[] playedIDs = m_alreadyPlayed.Where(played => played != null).Select(played => played.CompositionID).ToArray();
       // Composition IDs are 1-based positions in the XML. The CompositionID attribute must equal
       // that position, or history filtering will not match it.
-      byte[] availableComps = m_compositionIDs.Where(id => !playedints.Contains(id)).ToArray();
+      byte[] availableComps = m_compositionIDs.Where(id => !playedIDs.Contains(id)).ToArray();
 
       int selection = 0;
 

@@ -96,10 +96,10 @@ namespace Aleator.Core.Techniques {
       var empty = new List<int>();
       // Every measure repeats measure 0, so the empty slots are exactly the slots unused by the
       // first row.
-      var dpnts = dp.KickNotes.Where(k => k != null).ToList();
+      var notNullNotes = dp.KickNotes.Where(k => k != null).ToList();
       try {
         for (int i = 0; i < dp.Progression.Numerator * dp.KickResolution; i++) {
-          if (dpnts.Where(k => k.Location == i).Count() == 0)
+          if (notNullNotes.Where(k => k.Location == i).Count() == 0)
             empty.Add(i);
         }
       } catch (NullReferenceException ex) {
@@ -171,10 +171,10 @@ namespace Aleator.Core.Techniques {
       }
       //build the rest at random measures on one empty location
       var empty = new List<int>();
-      var dpnts = dp.SnareNotes.Where(k => k != null).ToList();
+      var notNullNotes = dp.SnareNotes.Where(k => k != null).ToList();
       try {
         for (int i = 0; i < dp.Progression.Numerator * dp.SnareResolution; i++) {
-          if (dpnts.Where(k => k.Location == i).Count() == 0)
+          if (notNullNotes.Where(k => k.Location == i).Count() == 0)
             empty.Add(i);
         }
       } catch (NullReferenceException ex) {
@@ -241,10 +241,10 @@ namespace Aleator.Core.Techniques {
       }
       //build the rest at random measures on one empty location
       var empty = new List<int>();
-      var dpnts = dp.HighHatNotes.Where(k => k != null).ToList();
+      var notNullNotes = dp.HighHatNotes.Where(k => k != null).ToList();
       try {
         for (int i = 0; i < dp.Progression.Numerator * dp.HiHatResolution; i++) {
-          if (dpnts.Where(k => k.Location == i).Count() == 0)
+          if (notNullNotes.Where(k => k.Location == i).Count() == 0)
             empty.Add(i);
         }
       } catch (NullReferenceException ex) {

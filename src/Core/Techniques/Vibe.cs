@@ -177,17 +177,17 @@ namespace Aleator.Core.Techniques
             //random side or snare
             int onm;
             int offm;
-            int num;
+            int noteNum;
             // This is one draw per phrase, so every snare note is either a snare or a side stick.
             if (Session.RndGenerator.Next(2) == 0)
             {
-                num = DrumPhrase.SnareNum;
+                noteNum = DrumPhrase.SnareNum;
                 onm = DrumPhrase.SnareOnMessageNumber;
                 offm = DrumPhrase.SnareOffMessageNumber;
             }
             else
             {
-                num = DrumPhrase.SideStickNum;
+                noteNum = DrumPhrase.SideStickNum;
                 onm = DrumPhrase.SideStickOnMessageNumber;
                 offm = DrumPhrase.SideStickOffMessageNumber;
             }
@@ -202,7 +202,7 @@ namespace Aleator.Core.Techniques
 
                 if (!dp.SnareNotes.Where(k => k != null && k.Location == m_location).Any())
                 {
-                    dp.SnareNotes[counter] = (ConcreteNote)m_notefactory.GetNote(m_location, 0, num,
+                    dp.SnareNotes[counter] = (ConcreteNote)m_notefactory.GetNote(m_location, 0, noteNum,
                          onm, offm, dp);
                     dp.Notes.Add(dp.SnareNotes[counter]);
                     counter++;
@@ -219,7 +219,7 @@ namespace Aleator.Core.Techniques
                 {
                     cn = dp.SnareNotes[counter % len];
                     dp.SnareNotes[counter] = (ConcreteNote)m_notefactory.GetNote(cn.Location, j,
-                        num, onm, offm, dp);
+                        noteNum, onm, offm, dp);
                     dp.Notes.Add(dp.SnareNotes[counter]);
                     counter++;
                 }
@@ -252,7 +252,7 @@ namespace Aleator.Core.Techniques
                     if (dp.SnareNotes.Where(k => k != null && k.Location == m_location && k.Measure == m_measure).Count() == 0)
                     {
                         dp.SnareNotes[counter] = (ConcreteNote)m_notefactory.GetNote(m_location, m_measure,
-                            num, onm, offm, dp);
+                            noteNum, onm, offm, dp);
                         dp.Notes.Add(dp.SnareNotes[counter]);
                         counter++;
                     }

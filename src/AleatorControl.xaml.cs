@@ -5,12 +5,11 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Diagnostics;
 using Jacobi.Vst.Framework;
-using System.Windows.Markup;
 using System.Windows.Threading;
 
 namespace Aleator
 {
-	public partial class AleatorControl : UserControl, IComponentConnector
+	public partial class AleatorControl : UserControl
 	{
 		private Aleator.Core.Session m_session;
 		private IVstMidiProcessor m_pluginProcessor;

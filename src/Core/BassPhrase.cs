@@ -77,7 +77,7 @@ namespace Aleator.Core
             // Integer division: 10 notes over 4 measures gives 2 per measure, with 2 left for the
             // last pass. Below one note per measure this is 0, and only the last pass places
             // notes.
-            int measurenoteTotal = (int)m_noteTotal / m_progression.TotalMeasures;
+            int measurenoteTotal = m_noteTotal / m_progression.TotalMeasures;
             int localNoteCounter = 0;
             m_continuous.Beta = PlayableNotesInMeasure - 1;
             m_continuous.Alpha = 0;
@@ -103,7 +103,7 @@ namespace Aleator.Core
                     note = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
                     m_noteNum = note.NoteID;
                     ChordInterval = chord.GetChordInterval(note);
-                    m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, 0, note, m_noteOnMessageNumber, m_noteOffMessageNumber,
+                    m_notes.Add(m_notefactory.GetNote(m_location, 0, note, m_noteOnMessageNumber, m_noteOffMessageNumber,
                         this, chord.DisplayName));
                     localNoteCounter++;
                     // Cleared so the next chord's tones are not mixed into the pick.
@@ -132,7 +132,7 @@ namespace Aleator.Core
                         m_homeOctaveNotes.AddRange(from k in chord.Notes where k.Octave == Session.LowOctave select k);
                         note = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
                         ChordInterval = chord.GetChordInterval(note);
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, measurecounter, note, m_noteOnMessageNumber, m_noteOffMessageNumber,
+                        m_notes.Add(m_notefactory.GetNote(m_location, measurecounter, note, m_noteOnMessageNumber, m_noteOffMessageNumber,
                             this, chord.DisplayName));
                         localNoteCounter++;
                         m_homeOctaveNotes.Clear();
@@ -183,7 +183,7 @@ namespace Aleator.Core
                         m_homeOctaveNotes.AddRange(from k in chord.Notes where k.Octave == Session.LowOctave select k);
                         note = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
                         ChordInterval = chord.GetChordInterval(note);
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, m_measure, note, m_noteOnMessageNumber, m_noteOffMessageNumber,
+                        m_notes.Add(m_notefactory.GetNote(m_location, m_measure, note, m_noteOnMessageNumber, m_noteOffMessageNumber,
                             this, chord.DisplayName));
                         localNoteCounter++;
                         m_homeOctaveNotes.Clear();
@@ -218,7 +218,7 @@ namespace Aleator.Core
                     var note = m_homeOctaveNotes[Session.RndGenerator.Next(m_homeOctaveNotes.Count)];
                     ChordInterval = chord.GetChordInterval(note);
                     m_noteNum = note.NoteID;
-                    m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, m_measure, note, m_noteOnMessageNumber,
+                    m_notes.Add(m_notefactory.GetNote(m_location, m_measure, note, m_noteOnMessageNumber,
                         m_noteOffMessageNumber, this, chord.DisplayName));
                     i++;
                     m_homeOctaveNotes.Clear();
@@ -266,7 +266,7 @@ namespace Aleator.Core
                             m_noteNum = note.NoteID;
                             m_homeOctaveNotes.Clear();
                         }
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(b, measureCounter, note, m_noteOnMessageNumber,
+                        m_notes.Add(m_notefactory.GetNote(b, measureCounter, note, m_noteOnMessageNumber,
                             m_noteOffMessageNumber, this, chord.DisplayName));
                         lastDegree = chord.Degree;
                     }

@@ -313,7 +313,7 @@ namespace Aleator.Core
                     // InvalidCastException when such a note's phrase is not a DrumPhrase. A null
                     // phrase gives null here, and reading a resolution from it throws
                     // NullReferenceException.
-                    DrumPhrase drumPhrase = ((DrumPhrase)(object)m_phrase);
+                    DrumPhrase drumPhrase = (DrumPhrase)m_phrase;
                     if (m_noteID.ToString() == AppResources.KickNoteNumber)
                     {
                         return drumPhrase.KickResolution;

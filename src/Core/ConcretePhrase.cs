@@ -179,7 +179,7 @@ namespace Aleator.Core
                         // Set before GetNote, which receives this phrase. The setter may reject
                         // the value and keep the old one.
                         this.Resolution = p.Resolution;
-                        copy = (ConcreteNote)m_notefactory.GetNote(n.Location, n.Measure + groupcount, n, n.MessageOnID, n.MessageOffID, this);
+                        copy = m_notefactory.GetNote(n.Location, n.Measure + groupcount, n, n.MessageOnID, n.MessageOffID, this);
                     }
                     // Shifting the off measure by the same offset keeps each note's length.
                     copy.OffMeasure = n.OffMeasure + groupcount;

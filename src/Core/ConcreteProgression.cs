@@ -118,8 +118,7 @@ namespace Aleator.Core {
 
             foreach (System.Xml.XmlNode nMelody in m_melodyList) {
                 byte melodyid = byte.Parse(nMelody.Attributes.GetNamedItem("MelodyID").InnerText);
-                
-                MelodyCluster mc = new MelodyCluster();
+
                 Melody m = new Melody();
 
                 if (nMelody.Attributes.GetNamedItem("ProgressionID") != null) {

@@ -30,19 +30,19 @@ namespace Aleator.Core
         /// of the class throw TypeInitializationException. All four instruments share the drum-kit
         /// on and off message IDs.
         /// </summary>
-        public static int KickNum = (short.Parse(AppResources.KickNoteNumber));
+        public static int KickNum = short.Parse(AppResources.KickNoteNumber);
         public static int KickOnMessageNumber = Convert.ToInt16(AppResources.DrumKitOnMessageID);
         public static int KickOffMessageNumber = Convert.ToInt16(AppResources.DrumKitOffMessageID);
 
-        public static int SnareNum = (short.Parse(AppResources.SnareNoteNumber));
+        public static int SnareNum = short.Parse(AppResources.SnareNoteNumber);
         public static int SnareOnMessageNumber = Convert.ToInt16(AppResources.DrumKitOnMessageID);
         public static int SnareOffMessageNumber = Convert.ToInt16(AppResources.DrumKitOffMessageID);
 
-        public static int HiHatNum = (short.Parse(AppResources.HiHatNoteNumber));
+        public static int HiHatNum = short.Parse(AppResources.HiHatNoteNumber);
         public static int HighHatOnMessageNumber = Convert.ToInt16(AppResources.DrumKitOnMessageID);
         public static int HighHatOffMessageNumber = Convert.ToInt16(AppResources.DrumKitOffMessageID);
 
-        public static int SideStickNum = (short.Parse(AppResources.SideStickNoteNumber));
+        public static int SideStickNum = short.Parse(AppResources.SideStickNoteNumber);
         public static int SideStickOnMessageNumber = Convert.ToInt16(AppResources.DrumKitOnMessageID);
         public static int SideStickOffMessageNumber = Convert.ToInt16(AppResources.DrumKitOffMessageID);
 
@@ -157,9 +157,9 @@ namespace Aleator.Core
         {
             // Throws InvalidCastException unless p is a DrumPhrase.
             var source = (DrumPhrase)p;
-            (this).KickResolution = source.KickResolution;
-            (this).SnareResolution = source.SnareResolution;
-            (this).HiHatResolution = source.HiHatResolution;
+            KickResolution = source.KickResolution;
+            SnareResolution = source.SnareResolution;
+            HiHatResolution = source.HiHatResolution;
             base.CopyToPhrase(p);
         }
     }

@@ -171,8 +171,7 @@ namespace Aleator.Core
         public object Clone()
         {
             // Shallow copy
-            var copy = (Melody)MemberwiseClone();
-            return copy;
+            return MemberwiseClone();
         }
 
         // Shows the total number of beats in this melody.
@@ -299,8 +298,7 @@ namespace Aleator.Core
         public object Clone()
         {
             // Shallow copy
-            var copy = (MelodyCluster)MemberwiseClone();
-            return copy;
+            return MemberwiseClone();
         }
 
         // Grid Boxes start numbering at 0

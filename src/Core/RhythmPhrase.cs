@@ -152,7 +152,7 @@ namespace Aleator.Core
                     c = (from ch in Progression.Chords
                          where ch.Key <= m_location / m_resolution
                          orderby ch.Key descending
-                         select ch.Value).First<Chord>();
+                         select ch.Value).First();
 
 
 
@@ -166,9 +166,9 @@ namespace Aleator.Core
                     ThirdNote = m_chordNotes[1];
                     FifthNote = m_chordNotes[2];
 
-                    m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, 0, RootNote, m_noteOnMessageNumber, m_noteOffMessageNumber,this,c.DisplayName));
-                    m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, 0, ThirdNote, m_noteOnMessageNumber, m_noteOffMessageNumber,this,c.DisplayName));
-                    m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, 0, FifthNote, m_noteOnMessageNumber, m_noteOffMessageNumber,this,c.DisplayName));
+                    m_notes.Add(m_notefactory.GetNote(m_location, 0, RootNote, m_noteOnMessageNumber, m_noteOffMessageNumber,this,c.DisplayName));
+                    m_notes.Add(m_notefactory.GetNote(m_location, 0, ThirdNote, m_noteOnMessageNumber, m_noteOffMessageNumber,this,c.DisplayName));
+                    m_notes.Add(m_notefactory.GetNote(m_location, 0, FifthNote, m_noteOnMessageNumber, m_noteOffMessageNumber,this,c.DisplayName));
 
                     Debug.WriteLine(string.Format("Adding {0} chord: {1},{2},{3} | Measure: {4}, Location: {5}", c.DisplayName, RootNote.Name, ThirdNote.Name, FifthNote.Name, m_measure, m_location));
 
@@ -207,7 +207,7 @@ namespace Aleator.Core
                         c = (from ch in Progression.Chords
                              where ch.Key <= beatbase + m_location / m_resolution
                              orderby ch.Key descending
-                             select ch.Value).First<Chord>();
+                             select ch.Value).First();
 
 
 
@@ -222,9 +222,9 @@ namespace Aleator.Core
 
 
                         
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, i, RootNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, i, ThirdNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, i, FifthNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
+                        m_notes.Add(m_notefactory.GetNote(m_location, i, RootNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
+                        m_notes.Add(m_notefactory.GetNote(m_location, i, ThirdNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
+                        m_notes.Add(m_notefactory.GetNote(m_location, i, FifthNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
 
                         Debug.WriteLine(string.Format("Adding {0} chord: {1},{2},{3} | Measure: {4}, Location: {5}", c.DisplayName, RootNote.Name, ThirdNote.Name, FifthNote.Name, i, m_location));
                         m_chordNotes.Clear();
@@ -242,7 +242,7 @@ namespace Aleator.Core
 
             //remaining
             List<int> freeLocations = new List<int>();
-            List<ConcreteNote> notes = m_notes.Where(k=> k != null).ToList<ConcreteNote>();
+            List<ConcreteNote> notes = m_notes.Where(k=> k != null).ToList();
 
             try
             {
@@ -296,7 +296,7 @@ namespace Aleator.Core
                         c = (from ch in Progression.Chords
                              where ch.Key <= beatbase + m_location / m_resolution
                              orderby ch.Key descending
-                             select ch.Value).First<Chord>();
+                             select ch.Value).First();
 
 
 
@@ -309,9 +309,9 @@ namespace Aleator.Core
                         FifthNote = m_chordNotes[2];
 
 
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, m_measure, RootNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, m_measure, ThirdNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(m_location, m_measure, FifthNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
+                        m_notes.Add(m_notefactory.GetNote(m_location, m_measure, RootNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
+                        m_notes.Add(m_notefactory.GetNote(m_location, m_measure, ThirdNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
+                        m_notes.Add(m_notefactory.GetNote(m_location, m_measure, FifthNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, c.DisplayName));
 
                         Debug.WriteLine(string.Format("Adding {0} chord: {1},{2},{3} | Measure: {4}, Location: {5}", c.DisplayName, RootNote.Name, ThirdNote.Name, FifthNote.Name, m_measure, m_location));
                         m_chordNotes.Clear();
@@ -352,7 +352,7 @@ namespace Aleator.Core
                         Chord chord = (from ch in Progression.Chords
                                        where ch.Key <= beatbase + j / m_resolution
                                        orderby ch.Key descending
-                                       select ch.Value).First<Chord>();
+                                       select ch.Value).First();
 
  
                         // Chord notes are read again only when the degree changes. Otherwise the
@@ -372,9 +372,9 @@ namespace Aleator.Core
                         }
 
  
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(j, i, RootNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, chord.DisplayName));
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(j, i, ThirdNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, chord.DisplayName));
-                        m_notes.Add((ConcreteNote)m_notefactory.GetNote(j, i, FifthNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, chord.DisplayName));
+                        m_notes.Add(m_notefactory.GetNote(j, i, RootNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, chord.DisplayName));
+                        m_notes.Add(m_notefactory.GetNote(j, i, ThirdNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, chord.DisplayName));
+                        m_notes.Add(m_notefactory.GetNote(j, i, FifthNote, m_noteOnMessageNumber, m_noteOffMessageNumber, this, chord.DisplayName));
 
                         Debug.WriteLine(string.Format("Adding {0} chord: {1},{2},{3} | Measure: {4}, Location: {5}", chord.DisplayName, RootNote.Name, ThirdNote.Name, FifthNote.Name, i, j));
 
@@ -399,7 +399,7 @@ namespace Aleator.Core
             // GroupBy keeps the order in which keys first appear, so neighbouring groups are
             // neighbouring positions only if the sort orders by Location. Groups ignore Measure,
             // so all chords sharing a position, in any measure, get the same random length.
-            var query = Notes.GroupBy<ConcreteNote, int>(a => a.Location);
+            var query = Notes.GroupBy(a => a.Location);
             int locationCount = query.Count();
             int counter = 0;
             foreach (var location in query)
@@ -408,17 +408,17 @@ namespace Aleator.Core
                 int sustain;
                 if (counter < query.Count() - 1)
                 { 
-                    var nextLocation = query.ElementAt<IGrouping<int,ConcreteNote>>(counter + 1);
-                    nextNote = nextLocation.ElementAt<ConcreteNote>(0).Location;
-                    sustain = nextNote - location.ElementAt<ConcreteNote>(0).Location;
+                    var nextLocation = query.ElementAt(counter + 1);
+                    nextNote = nextLocation.ElementAt(0).Location;
+                    sustain = nextNote - location.ElementAt(0).Location;
 
                 }
                 else
                 {
-                    nextNote = query.ElementAt<IGrouping<int,ConcreteNote>>(0).ElementAt<ConcreteNote>(0).Location;
+                    nextNote = query.ElementAt(0).ElementAt(0).Location;
                     // The last position wraps to the first position of the next measure, e.g. with
                     // 8 playable positions, last at 6 and first at 1: 8 - 6 + 1 = 3.
-                    sustain = PlayableNotesInMeasure - location.ElementAt<ConcreteNote>(0).Location + nextNote;
+                    sustain = PlayableNotesInMeasure - location.ElementAt(0).Location + nextNote;
                 }
 
                 // Random.Next excludes its upper bound, so the hold is 1 to sustain - 1 positions

@@ -143,8 +143,8 @@ namespace Aleator.Core
 
       Suite = m_root.Attributes.GetNamedItem(SuitePropertyName).InnerText;
 
-      LowNote = (int)0;
-      HighNote = (int)127;
+      LowNote = 0;
+      HighNote = 127;
 
 			RndGenerator = new Random();
 
@@ -636,7 +636,7 @@ namespace Aleator.Core
               // Let's scroll the to top of the page
               m_events.Add(new VstMidiEvent(0, 0, 0,
                 ConcreteNote.ScrollDownEvent.Data,
-                (short)0, (byte)0));
+                0, 0));
               m_processor.Process(m_events);
 
               // then load up a new piece and go
@@ -714,7 +714,7 @@ namespace Aleator.Core
     public void SetTempo()
 		{
       //Convert to microsends per Quarter Note
-      double newTempo = Convert.ToDouble(60)/Tempo*1000000;
+      double newTempo = 60.0/Tempo*1000000;
 
 			Clock.Tempo = (int)newTempo;
 		}
@@ -959,9 +959,6 @@ namespace Aleator.Core
 
 		private void ChangeNoteLists()
 		{
-      m_notes = null;
-      m_notes = new List<ConcreteNote>();
-
 			// m_notes refers to the progression's own list, not a copy.
 			m_notes = CurrentComposition.CurrentProgression.Notes;
 

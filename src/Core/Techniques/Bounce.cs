@@ -47,7 +47,6 @@ namespace Aleator.Core.Techniques {
       // Integer division leaves Length % TotalMeasures hits for the scatter step. For example, 10
       // hits over 4 measures copy a row of 2 into every measure and leave 2 over.
       int kickrowlength = dp.KickNotes.Length / dp.Progression.TotalMeasures;
-      int tempbeats = dp.Progression.Numerator * dp.KickResolution;
       int rndrowcounter = 0;
       // m_location and m_measure are static and shared by all three builders, so each builder
       // resets them before use.
@@ -132,7 +131,6 @@ namespace Aleator.Core.Techniques {
       dp.SnareResolution = 4;
       ConcreteNote n;
       int snarerowlength = dp.SnareNotes.Length / dp.Progression.TotalMeasures;
-      int tempbeats = dp.Progression.Numerator * dp.SnareResolution;
 
       m_continuous.Beta = dp.Progression.Numerator * dp.SnareResolution;
       m_rayleigh.Sigma = dp.SnareResolution;

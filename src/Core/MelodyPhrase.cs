@@ -85,22 +85,22 @@ namespace Aleator.Core
                             {
                                 // Repeats are clones, so shifting them leaves the first pass's
                                 // cluster where it is.
-                                MelodyCluster ccl = (MelodyCluster)merged_scale_cluster.Clone();
+                                MelodyCluster clone = (MelodyCluster)merged_scale_cluster.Clone();
                                 // Integer division comes first: TotalBeats 8, Multiplier 2, m 1
                                 // shifts by 4.
-                                ccl.Location += melody.TotalBeats / melody.Multiplier * m;
-                                m_clusters.Add(ccl);
+                                clone.Location += melody.TotalBeats / melody.Multiplier * m;
+                                m_clusters.Add(clone);
                             }
                             else
                             {
-                                List<MelodyCluster> scl = new List<MelodyCluster>();
+                                List<MelodyCluster> clones = new List<MelodyCluster>();
                                 foreach (MelodyCluster cluster in melody.Cluster)
                                 {
-                                    MelodyCluster c = (MelodyCluster)cluster.Clone();
-                                    c.Location += melody.TotalBeats / melody.Multiplier * m;
-                                    scl.Add(c);
+                                    MelodyCluster clone = (MelodyCluster)cluster.Clone();
+                                    clone.Location += melody.TotalBeats / melody.Multiplier * m;
+                                    clones.Add(clone);
                                 }
-                                m_clusters.AddRange(scl);
+                                m_clusters.AddRange(clones);
                             }
                         }
                         else
